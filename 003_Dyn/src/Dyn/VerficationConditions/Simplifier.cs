@@ -1,0 +1,16 @@
+namespace Dyn.VerficationConditions
+{
+  using Dyn.Ast;
+
+  /// <summary>
+  /// Entry point that runs one pass of SimplifierTransform over an assertion.
+  /// </summary>
+  public static class Simplifier
+  {
+    public static DynAssertionExpressionNode Simplify(DynAssertionExpressionNode assertion)
+    {
+      var transform = new SimplifierTransform();
+      return transform.Transform(assertion);
+    }
+  }
+}

@@ -1,0 +1,29 @@
+namespace tests.Cli
+{
+  using System.Collections.Generic;
+  using Utilities;
+  using Xunit;
+
+  public static class CaseStudies
+  {
+    private static IEnumerable<object[]> Files()
+    {
+      // Each matching sample file becomes one theory case.
+      return Sample.GetFiles("samples/case-studies/*.dyn").FiXunit();
+    }
+
+    [Theory]
+    [MemberData("Files")]
+    public static void Console1(Sample file)
+    {
+      string input;
+      using (var reader = file.ToReader())
+      {
+        input = reader.ReadToEnd();
+      }
+      // Passes null for both expected streams, so only a crash, an invalid argument set or a
+      // failing diagnostic handler fails the case.
+      DynConsoleIntegrationTests.Console2("--CONDITIONS\n--VERIFY\n--VERIFY\n--SUMMARY\n--AST", input, null, null);
+    }
+  }
+}
