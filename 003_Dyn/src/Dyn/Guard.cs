@@ -19,6 +19,11 @@ namespace Dyn
       return new ArgumentException(paramName + " has invalid value " + Enum.GetName(typeof(T), value) + ".", paramName);
     }
 
+    public static Exception EnumOutOfRangeException<T>(string paramName, T value) where T : struct, Enum
+    {
+      return EnumOutOfRangeException<T>(paramName, Convert.ToInt32(value));
+    }
+
     public static void EnsureNotNull<T>(string paramName, T value)
     {
       if ((object)value == null)
@@ -38,6 +43,11 @@ namespace Dyn
     {
       if (!Enum.IsDefined(typeof(T), value))
         throw new ArgumentOutOfRangeException(paramName, "value not defined in Enum");
+    }
+
+    public static void EnsureEnumDefined<T>(string paramName, T value) where T : struct, Enum
+    {
+      EnsureEnumDefined<T>(paramName, Convert.ToInt32(value));
     }
     
     public static void EnsureNonnegative(string paramName, int value)

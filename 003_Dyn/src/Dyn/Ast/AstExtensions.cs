@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics.Contracts;
 using System.Runtime.CompilerServices;
 using Dyn.Lexer;
-using Dyn.Utilities;
+using static Dyn.Utilities;
 
 namespace Dyn.Ast
 {
@@ -80,26 +80,26 @@ namespace Dyn.Ast
             // Zero gets a fresh node that carries the span. Any other value starts from the shared
             // Programs.Zero node and wraps it in succ calls, so 3 becomes
             // Zero.succ().succ().succ(). A negative value is rejected by the guard above.
-            DynProgramExpressionNode n = value == 0 ? new DynProgramConstructorCallNode(span, "numeric", Programs.Null) : Programs.Zero;
+            DynProgramExpressionNode n = value == 0 ? new DynProgramConstructorCallNode(span, "numeric", AsArray(Programs.Null)) : Programs.Zero;
             while (value-- > 0)
                 n = new DynProgramMethodCallNode(value == 0 ? span : Span.Empty, n, "succ", null);
             return n;
         }
 
-        public static DynProgramExpressionNode TransformBoolean(Span span, bool value)
+        public static DynProgramExpressionNode TransformBoolean(Span span, bool isTrue)
         {
             // These have the same shape as Programs.True and Programs.False: true is
             // boolean(false-expression) and false is boolean(null). They are built fresh here so
             // each one can carry the caller's span.
-            return value ? new DynProgramConstructorCallNode(span, "boolean", Programs.False) : new DynProgramConstructorCallNode(span, "boolean", Programs.Null);
+            return isTrue ? new DynProgramConstructorCallNode(span, "boolean", AsArray(Programs.False)) : new DynProgramConstructorCallNode(span, "boolean", AsArray(Programs.Null));
         }
 
         public static DynProgramExpressionNode TransformString(Span span, string value)
         {
             Guard.EnsureNotNull("value", value);
-            DynProgramExpressionNode n = new DynProgramConstructorCallNode(span, "string", Programs.Null);
+            DynProgramExpressionNode n = new DynProgramConstructorCallNode(span, "string", AsArray(Programs.Null));
             foreach (var ch in value)
-                n = new DynProgramMethodCallNode(span, n, "addchar", TransformNumber(Span.Empty, ch));
+                n = new DynProgramMethodCallNode(span, n, "addchar", AsArray(TransformNumber(Span.Empty, ch)));
             return n;
         }
 
@@ -123,22 +123,22 @@ namespace Dyn.Ast
             /// <summary>
             /// expression representing the boolean value false
             /// </summary>
-            public static readonly DynProgramConstructorCallNode False = new DynProgramConstructorCallNode(Span.Empty, "boolean", Null);
+            public static readonly DynProgramConstructorCallNode False = new DynProgramConstructorCallNode(Span.Empty, "boolean", AsArray(Null));
 
             /// <summary>
             /// expression representing the boolean value true
             /// </summary>
-            public static readonly DynProgramConstructorCallNode True = new DynProgramConstructorCallNode(Span.Empty, "boolean", False);
+            public static readonly DynProgramConstructorCallNode True = new DynProgramConstructorCallNode(Span.Empty, "boolean", AsArray(False));
 
             /// <summary>
             /// expression representing the numeric value 0
             /// </summary>
-            public static readonly DynProgramConstructorCallNode Zero = new DynProgramConstructorCallNode(Span.Empty, "numeric", Null);
+            public static readonly DynProgramConstructorCallNode Zero = new DynProgramConstructorCallNode(Span.Empty, "numeric", AsArray(Null));
 
             /// <summary>
             /// expression representing an empty string
             /// </summary>
-            public static readonly DynProgramConstructorCallNode EmptyString = new DynProgramConstructorCallNode(Span.Empty, "string", Null);
+            public static readonly DynProgramConstructorCallNode EmptyString = new DynProgramConstructorCallNode(Span.Empty, "string", AsArray(Null));
 
             /// <summary>
             /// name of the variable representing the undefined value

@@ -3,7 +3,6 @@
 namespace Dyn.Ast {
 	using System;
 	using System.Collections.Generic;
-	using Dyn.Tables;
 
 	/// <summary>
 	/// Class that arbitrates structural equality between AST nodes.

@@ -345,7 +345,7 @@ namespace Dyn.Ast
                 case DynProgramStatementNode.NodeKind.If: return VisitProgramExpression(builder, (DynProgramExpressionNode)node, depth, multiLine, 0);
                 case DynProgramStatementNode.NodeKind.Invariant: builder = builder.Append("invariant "); break;
                 case DynProgramStatementNode.NodeKind.InstanceVariable: return VisitProgramExpression(builder, (DynProgramExpressionNode)node, depth, multiLine, 0);
-                case DynProgramStatementNode.NodeKind.ByTheWay: builder = builder.Append("bytheway "); break;
+                case DynProgramStatementNode.NodeKind.ByTheWay: builder = builder.Append("btw "); break;
                 case DynProgramStatementNode.NodeKind.MethodCall: return VisitProgramExpression(builder, (DynProgramExpressionNode)node, depth, multiLine, 0);
                 case DynProgramStatementNode.NodeKind.Variable: return VisitProgramExpression(builder, (DynProgramExpressionNode)node, depth, multiLine, 0);
                 case DynProgramStatementNode.NodeKind.While: return VisitProgramExpression(builder, (DynProgramExpressionNode)node, depth, multiLine, 0);
@@ -438,7 +438,7 @@ namespace Dyn.Ast
                 return false;
             var methodNode = (DynProgramMethodCallNode)node;
             var kind = OperatorTranslation.MethodToKind(methodNode.Name);
-            if (kind == SyntaxKind.BadToken)
+            if (kind == SyntaxKind.EndOfStreamKind)
                 return false;
             // Operator syntax is used only for exactly one argument, because an infix form has
             // just two operands: the receiver and that argument.

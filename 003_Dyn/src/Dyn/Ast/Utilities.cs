@@ -28,7 +28,7 @@ namespace Dyn.Ast
         /// <exception cref="ArgumentNullException">
         /// One of the elements of <paramref name="source"/> is <c>null</c>.
         /// </exception>
-        public static ImmutableList<T> AsImmutableList<T>(IEnumerable<T> source)
+        public static ImmutableList<T> AsImmutableList<T>(this IEnumerable<T> source)
             where T : class
         {
             // A null source is read as an empty list instead of throwing.
@@ -104,7 +104,7 @@ namespace Dyn.Ast
         /// <exception cref="ArgumentNullException">
         /// <paramref name="source"/> or <paramref name="func"/> is <c>null</c>.
         /// </exception>
-        public static int EnumerableDeepGetHashCode<T>(IEnumerable<T> source, Func<T, int> func)
+        public static int EnumerableDeepGetHashCode<T>(this IEnumerable<T> source, Func<T, int> func)
         {
             Guard.EnsureNotNull("source", source);
             Guard.EnsureNotNull("func", func);
@@ -132,7 +132,7 @@ namespace Dyn.Ast
         /// <param name="second">The second enumerable to compare.</param>
         /// <param name="func">The equality function to apply to each element of the enumerable.</param>
         /// <returns><c>true</c> when they are deeply equal; <c>false</c> otherwise.</returns>
-        internal static bool EnumerableDeepEquals<T>(IEnumerable<T> first, IEnumerable<T> second, Func<T, T, bool> func)
+        internal static bool EnumerableDeepEquals<T>(this IEnumerable<T> first, IEnumerable<T> second, Func<T, T, bool> func)
         {
             Guard.EnsureNotNull("func", func);
 
@@ -177,7 +177,7 @@ namespace Dyn.Ast
         /// <param name="source">The enumerable to transform.</param>
         /// <param name="transform">The function to apply to all elements of the enumerable.</param>
         /// <returns>The transformed enumerable.</returns>
-        internal static IList<T> Transform<T>(IList<T> source, Func<T, T> transform)
+        internal static IList<T> Transform<T>(this IList<T> source, Func<T, T> transform)
         {
             // Always builds a new list, even when transform returns each element unchanged; a null
             // source throws from Select.

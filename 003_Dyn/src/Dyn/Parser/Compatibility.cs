@@ -21,12 +21,10 @@ namespace Dyn.Parser
                 if (iterator.MoveNext())
                 {
                     var token = iterator.Current;
-                    var comment = token as SyntaxTokenComment;
-                    if (comment != null)
+                    if (token.Kind == SyntaxKind.CommentKind)
                     {
-                        // The comment token is changed in place, so the caller's token objects are
-                        // modified too.
-                        comment.Text = "assert " + comment.Text + ";";
+                        // Tokens are immutable, so the comment is replaced by one with the new text.
+                        token = ToAssertion(token);
                     }
 
                     yield return token;
@@ -34,17 +32,16 @@ namespace Dyn.Parser
                     while (iterator.MoveNext())
                     {
                         var currentToken = iterator.Current;
-                        var currentComment = currentToken as SyntaxTokenComment;
-                        if (currentComment != null)
+                        if (currentToken.Kind == SyntaxKind.CommentKind)
                         {
                             // Inserts a space before a comment unless a space already precedes it.
                             // The first token needs no space because nothing comes before it.
-                            if (!(token is SyntaxTokenSpace))
+                            if (token.Kind != SyntaxKind.WhitespaceKind)
                             {
-                                yield return new SyntaxTokenSpace(currentToken.Location, " ");
+                                yield return new SyntaxToken(SyntaxKind.WhitespaceKind, currentToken.Span, " ");
                             }
 
-                            currentComment.Text = "assert " + currentComment.Text + ";";
+                            currentToken = ToAssertion(currentToken);
                         }
 
                         yield return currentToken;
@@ -57,6 +54,15 @@ namespace Dyn.Parser
         }
 
         /// <summary>
+        /// The comment's text lies between its '#' and the line break, which stays after the ';'.
+        /// </summary>
+        private static SyntaxToken ToAssertion(SyntaxToken comment)
+        {
+            var text = comment.String.Substring(1).TrimEnd('\r', '\n');
+            return new SyntaxToken(SyntaxKind.CommentKind, comment.Span, "assert " + text + ";" + comment.String.Substring(1 + text.Length));
+        }
+
+        /// <summary>
         /// Adds default invariant to while loop.
         /// </summary>
         /// <param name="source">Lexical source.</param>
@@ -65,62 +71,31 @@ namespace Dyn.Parser
         {
             using (var iterator = source.GetEnumerator())
             {
-                if (iterator.MoveNext())
+                // One entry per while loop whose "do" has not come yet; true once its invariant
+                // has been seen. The stack keeps a loop in another loop's condition apart.
+                var pending = new Stack<bool>();
+                while (iterator.MoveNext())
                 {
-                    // State 0 means no match, 1 means a space was seen, 2 means the loop keyword
-                    // follows a space, 3 means a space follows that keyword, and 4 means an open
-                    // parenthesis completed the sequence.
-                    var state = 0;
-                    var token = iterator.Current;
-                    // The first token is passed through without entering the state machine, so a
-                    // match needs a preceding space.
-                    yield return token;
-
-                    while (iterator.MoveNext())
+                    var currentToken = iterator.Current;
+                    if (currentToken.Kind == SyntaxKind.WhileKeyword)
                     {
-                        var currentToken = iterator.Current;
-
-                        // state machine parsing space, while, [space,] left parenthesis sequences
-                        if (state == 1 && currentToken is SyntaxTokenSpace)
-                        {
-                            state = 2;
-                        }
-                        else if ((state == 1 || state == 2) && currentToken.Kind == SyntaxKind.loop)
-                        {
-                            state = 3;
-                        }
-                        else if ((state == 1 || state == 2 || state == 3) && currentToken.Kind == SyntaxKind.open_paren)
-                        {
-                            state = 4;
-                        }
-                        else
-                        {
-                            // A token that does not continue the sequence resets it. A space can
-                            // still start a new one just below.
-                            state = 0;
-                        }
-
-                        if (currentToken is SyntaxTokenSpace)
-                        {
-                            if (state == 0)
-                            {
-                                // After a reset, or from state 2, a space starts a new candidate
-                                // sequence. For example, space, loop keyword, space and "(" give
-                                // states 1, 2, 3 and 4.
-                                state = 1;
-                            }
-                        }
-
-                        yield return currentToken;
-
-                        // invariant inserted after left parenthesis
-                        if (state == 4)
-                        {
-                            // Inserted after the parenthesis, so the invariant comes before the
-                            // original loop condition.
-                            yield return new SyntaxTokenText(currentToken.Location, "invariant true; ");
-                        }
+                        pending.Push(false);
                     }
+                    else if (currentToken.Kind == SyntaxKind.InvariantKeyword && pending.Count > 0)
+                    {
+                        pending.Pop();
+                        pending.Push(true);
+                    }
+                    else if (currentToken.Kind == SyntaxKind.DoKeyword && pending.Count > 0 && !pending.Pop())
+                    {
+                        // invariant inserted before "do", where the loop's invariant stands
+                        yield return new SyntaxToken(SyntaxKind.InvariantKeyword, currentToken.Span);
+                        yield return new SyntaxToken(SyntaxKind.WhitespaceKind, currentToken.Span, " ");
+                        yield return new SyntaxToken(SyntaxKind.TrueKeyword, currentToken.Span);
+                        yield return new SyntaxToken(SyntaxKind.WhitespaceKind, currentToken.Span, " ");
+                    }
+
+                    yield return currentToken;
                 }
             }
         }

@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Dyn.Ast;
-using Dyn.Runtime;
-using Dyn.Utilities;
 
 namespace Dyn.VerficationConditions
 {
@@ -345,6 +343,12 @@ namespace Dyn.VerficationConditions
             // ToString uses the current culture, so the numeric literal text depends on the value
             // type and locale.
             writer.Symbol(node.Value.ToString());
+        }
+
+        private static void Visit(SexpsWriter writer, DynAssertionStringNode node)
+        {
+            // An SMT-LIB string literal; a double quote inside it is written twice.
+            writer.Symbol("\"" + node.Value.Replace("\"", "\"\"") + "\"");
         }
 
         private static void Visit(SexpsWriter writer, DynAssertionInstanceVariableNode node)

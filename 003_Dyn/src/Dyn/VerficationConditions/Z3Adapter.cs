@@ -5,7 +5,6 @@ using System.Text;
 using Dyn.Ast;
 using Dyn.Diagnostics;
 using Dyn.Lexer;
-using Dyn.VerficationConditions.Types;
 using System.Collections.Generic;
 using System.Linq;
 
