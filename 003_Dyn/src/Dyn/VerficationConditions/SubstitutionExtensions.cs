@@ -42,8 +42,19 @@ namespace Dyn.VerficationConditions
         if (CMP.Equals(node.Variable, _element.Name))
           return node;
 
+        // A replacement of the bound name would be captured: the bound variable is renamed first.
+        var replacement = _replacement as DynAssertionVariableNode;
+        if (replacement != null && replacement.Kind == DynAssertionExpressionNode.NodeKind.AssertionVariable && CMP.Equals(node.Variable, replacement.Name))
+        {
+          var fresh = new DynAssertionVariableNode(Span.Empty, replacement.Kind, node.Variable + "_" + System.Threading.Interlocked.Increment(ref _renamed));
+          node = new DynAssertionQuantifierNode(node.Location, node.Kind, fresh.Name, node.Type,
+            node.Expression.Substitute(new DynAssertionVariableNode(Span.Empty, replacement.Kind, node.Variable), fresh));
+        }
+
         return base.Transform(node);
       }
+
+      private static int _renamed;
     }
 
     /// <summary>

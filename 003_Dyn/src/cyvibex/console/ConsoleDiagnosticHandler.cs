@@ -1,4 +1,5 @@
 using System;
+using Dyn;
 using Dyn.Diagnostics;
 using Dyn.Lexer;
 

@@ -276,14 +276,17 @@ namespace cyvibex.console
                           return success;
                       }
                       
-                      // The extra argument has no placeholder in the format string and is not
-                      // printed.
-                      System.Console.Out.WriteLine("Failure: Invalid Type Inference Result.", result);
+                      System.Console.Out.WriteLine("Failure: Invalid Type Inference Result for Expression '{0}'.", DynNodeFormatter.ToSource(vc.Expression));
                       overall_result = false;
                       return false;
                     })
                 .Wrap((VerificationRequest vc, Func<VerificationRequest, bool> e) => {
                         bool result = e(vc);
+                        if (args.PrintConditions || (args.PrintFailedConditions && !result))
+                        {
+                          System.Console.WriteLine("VC Message: {0}", vc.Message);
+                          System.Console.WriteLine("VC Location: {0}", vc.Expression.Location.ToString());
+                        }
                         if(!result)
                           args.DiagnosticInfoListener(null, new DiagnosticEventArgs(new DiagnosticInfo(DiagnosticSeverity.Error, vc.Expression.Location, vc.Message)));
                         return result;

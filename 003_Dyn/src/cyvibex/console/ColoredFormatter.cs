@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 
 
-namespace cyvibex.console
+namespace cyvibex.console.Colored
 {
     /// <summary>
     /// Console helpers that write tokens back as source text, each token colored by its syntax
@@ -23,39 +23,36 @@ namespace cyvibex.console
                     {
                         //default colors
                         //end of source, whitespace, operators and punctuation
-                        case SyntaxKind.EndOfSource:
+                        case SyntaxKind.EndOfStreamKind:
                         // Whitespace keeps the caller's colors, so a colored background never
                         // spreads over the gaps between tokens.
-                        case SyntaxKind.Whitespace:
-                        case SyntaxKind.Semicolon:
-                        case SyntaxKind.Colon:
-                        case SyntaxKind.Comma:
-                        case SyntaxKind.Dot:
-                        case SyntaxKind.LeftParenthesis:
-                        case SyntaxKind.RightParenthesis:
-                        case SyntaxKind.LeftBrace:
-                        case SyntaxKind.RightBrace:
-                        case SyntaxKind.LeftBracket:
-                        case SyntaxKind.RightBracket:
-                        case SyntaxKind.Assignment:
-                        case SyntaxKind.Plus:
-                        case SyntaxKind.Minus:
-                        case SyntaxKind.Multiply:
-                        case SyntaxKind.Divide:
-                        case SyntaxKind.Modulo:
-                        case SyntaxKind.Equal:
-                        case SyntaxKind.NotEqual:
-                        case SyntaxKind.LessThan:
-                        case SyntaxKind.LessEqual:
-                        case SyntaxKind.GreaterThan:
-                        case SyntaxKind.GreaterEqual:
-                        case SyntaxKind.LogicalAnd:
-                        case SyntaxKind.LogicalOr:
-                        case SyntaxKind.LogicalNot:
-                        case SyntaxKind.Implies:
-                        case SyntaxKind.Equivalent:
-                        case SyntaxKind.Arrow:
-                        case SyntaxKind.QuestionMark:
+                        case SyntaxKind.WhitespaceKind:
+                        case SyntaxKind.SemicolonSymbol:
+                        case SyntaxKind.ColonSymbol:
+                        case SyntaxKind.CommaSymbol:
+                        case SyntaxKind.DotSymbol:
+                        case SyntaxKind.ParenthesisLeftSymbol:
+                        case SyntaxKind.ParenthesisRightSymbol:
+                        case SyntaxKind.CurlyBracketLeftSymbol:
+                        case SyntaxKind.CurlyBracketRightSymbol:
+                        case SyntaxKind.SquareBracketLeftSymbol:
+                        case SyntaxKind.SquareBracketRightSymbol:
+                        case SyntaxKind.AssignmentOperator:
+                        case SyntaxKind.AdditionOperator:
+                        case SyntaxKind.SubtractionOperator:
+                        case SyntaxKind.MultiplicationOperator:
+                        case SyntaxKind.DivisionOperator:
+                        case SyntaxKind.ModulosOperator:
+                        case SyntaxKind.EqualityOperator:
+                        case SyntaxKind.LessThanOperator:
+                        case SyntaxKind.LessThanOrEqualOperator:
+                        case SyntaxKind.GreaterThanOperator:
+                        case SyntaxKind.GreaterThanOrEqualOperator:
+                        case SyntaxKind.AndOperator:
+                        case SyntaxKind.OrOperator:
+                        case SyntaxKind.ExclamationMarkSymbol:
+                        case SyntaxKind.ImpliesOperator:
+                        case SyntaxKind.QuestionMarkSymbol:
                             // The default colors are the ones captured before printing began, not
                             // whatever the last token left set.
                             Console.ForegroundColor = defaultForeground;
@@ -63,54 +60,49 @@ namespace cyvibex.console
                             break;
                         //Console.Color.green
                         //Constants
-                        case SyntaxKind.StringLiteral:
+                        case SyntaxKind.StringKind:
                             Console.ForegroundColor = ConsoleColor.Green;
                             Console.BackgroundColor = defaultBackground;
                             break;
                         //Console.Color.blue
                         //BoolKeywords, ParameterType, keyword, Identifier, identifier, RequireKeyword, returns
-                        case SyntaxKind.BoolKeyword:
-                        case SyntaxKind.ParameterType:
-                        case SyntaxKind.Keyword:
-                        case SyntaxKind.Identifier:
-                        case SyntaxKind.RequireKeyword:
-                        case SyntaxKind.ReturnsKeyword:
-                        case SyntaxKind.ExceptionsKeyword:
-                        case SyntaxKind.Comment:
+                        case SyntaxKind.ThenKeyword:
+                        case SyntaxKind.EndKeyword:
+                        case SyntaxKind.DoKeyword:
+                        case SyntaxKind.DoneKeyword:
+                        case SyntaxKind.RenameKeyword:
+                        case SyntaxKind.IsAKeyword:
+                        case SyntaxKind.ByTheWayKeyword:
+                        case SyntaxKind.InKeyword:
+                        case SyntaxKind.IdentifierKind:
+                        case SyntaxKind.RequiresKeyword:
+                        case SyntaxKind.CommentKind:
                         case SyntaxKind.ClassKeyword:
-                        case SyntaxKind.ExtendsKeyword:
-                        case SyntaxKind.VarKeyword:
-                        case SyntaxKind.FunctionKeyword:
-                        case SyntaxKind.ReturnKeyword:
+                        case SyntaxKind.MethodKeyword:
                         case SyntaxKind.IfKeyword:
                         case SyntaxKind.ElseKeyword:
                         case SyntaxKind.WhileKeyword:
                         case SyntaxKind.NewKeyword:
                         case SyntaxKind.NullKeyword:
-                        case SyntaxKind.ThisKeyword:
+                        case SyntaxKind.SelfKeyword:
                         case SyntaxKind.AssertKeyword:
                         case SyntaxKind.InvariantKeyword:
                         case SyntaxKind.EnsuresKeyword:
-                        case SyntaxKind.ForallKeyword:
+                        case SyntaxKind.ForAllKeyword:
                         case SyntaxKind.ExistsKeyword:
                             Console.ForegroundColor = ConsoleColor.Blue;
                             Console.BackgroundColor = defaultBackground;
                             break;
-                        //Console.Color.cyan
-                        //Double
-                        case SyntaxKind.Float:
-                            Console.ForegroundColor = ConsoleColor.Cyan;
-                            Console.BackgroundColor = defaultBackground;
-                            break;
                         //Console.Color.madenta
                         //Int
-                        case SyntaxKind.Int:
+                        case SyntaxKind.NumericKind:
                             Console.ForegroundColor = ConsoleColor.Magenta;
                             Console.BackgroundColor = defaultBackground;
                             break;
                         //Console.Color.yellow
                         //BoolConstants
-                        case SyntaxKind.BoolConstants:
+                        case SyntaxKind.TrueKeyword:
+                        case SyntaxKind.FalseKeyword:
                             Console.ForegroundColor = ConsoleColor.Yellow;
                             Console.BackgroundColor = defaultBackground;
                             break;
