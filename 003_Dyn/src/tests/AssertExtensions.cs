@@ -5,7 +5,6 @@ using System.Text;
 using tests.Ast;
 
 using Dyn;
-using Dyn.Compiler;
 using Dyn.Lexer;
 
 using Xunit;

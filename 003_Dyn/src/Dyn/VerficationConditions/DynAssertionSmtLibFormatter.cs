@@ -347,8 +347,8 @@ namespace Dyn.VerficationConditions
 
         private static void Visit(SexpsWriter writer, DynAssertionStringNode node)
         {
-            // An SMT-LIB string literal; a double quote inside it is written twice.
-            writer.Symbol("\"" + node.Value.Replace("\"", "\"\"") + "\"");
+            // An SMT-LIB string literal; Dyn strings hold no double quote.
+            writer.Symbol("\"" + node.Value + "\"");
         }
 
         private static void Visit(SexpsWriter writer, DynAssertionInstanceVariableNode node)

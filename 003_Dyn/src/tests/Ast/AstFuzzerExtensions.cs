@@ -17,7 +17,7 @@ namespace tests.Ast
         /// <param name="factory">The factory function.</param>
         /// <returns>The new list.</returns>
         public static IList<T> List<T>(
-            int count,
+            this int count,
             Random rnd,
             int depth,
             Func<Random, int, T> factory)

@@ -4,9 +4,10 @@ namespace tests.Cli
   using Utilities;
   using Xunit;
 
+  [Collection("z3")]
   public static class CaseStudies
   {
-    private static IEnumerable<object[]> Files()
+    public static IEnumerable<object[]> Files()
     {
       // Each matching sample file becomes one theory case.
       return Sample.GetFiles("samples/case-studies/*.dyn").FiXunit();

@@ -68,7 +68,7 @@ namespace tests.Parser
             // case.
             Func<string, string, KeyValuePair<string, string>> __ = (k, v) => new KeyValuePair<string, string>(k, v);
 
-            Assert.All(Utilities.AsArray(new[] {
+            Assert.All(Dyn.Utilities.AsArray(new[] {
                 __("a && b && c && d", a.And(b).And(c).And(d).ToSource()),
                 __("a && (b && (c && d))", a.And(b.And(c.And(d))).ToSource()),
 
@@ -87,7 +87,7 @@ namespace tests.Parser
 
             Func<string, string, KeyValuePair<string, string>> __ = (k, v) => new KeyValuePair<string, string>(k, v);
 
-            Assert.All(Utilities.AsArray(new[] {
+            Assert.All(Dyn.Utilities.AsArray(new[] {
                 __("r && r && r", r.And(r).And(r).ToSource()),
                 __("r == 1 + 2 * 3", r.Equality(emptySpan, n1.Addition(emptySpan, n2.Multiplication(emptySpan, n3))).ToSource()),
                 __("r == (1 + 2) * 3", r.Equality(emptySpan, n1.Addition(emptySpan, n2).Multiplication(emptySpan, n3)).ToSource()),
@@ -112,24 +112,24 @@ namespace tests.Parser
         [DebuggerHidden]
         public static DynProgramExpressionNode And(this DynProgramExpressionNode first, DynProgramExpressionNode second)
         {
-            return new DynProgramMethodCallNode(emptySpan, first, OperatorTranslation.KindToMethod(SyntaxKind.AndOperator), Utilities.AsArray(second));
+            return new DynProgramMethodCallNode(emptySpan, first, OperatorTranslation.KindToMethod(SyntaxKind.AndOperator), Dyn.Utilities.AsArray(second));
         }
         [DebuggerHidden]
         public static DynProgramExpressionNode Or(this DynProgramExpressionNode first, DynProgramExpressionNode second)
         {
-            return new DynProgramMethodCallNode(emptySpan, first, OperatorTranslation.KindToMethod(SyntaxKind.OrOperator), Utilities.AsArray(second));
+            return new DynProgramMethodCallNode(emptySpan, first, OperatorTranslation.KindToMethod(SyntaxKind.OrOperator), Dyn.Utilities.AsArray(second));
         }
         public static DynProgramExpressionNode Add(this DynProgramExpressionNode first, DynProgramExpressionNode second)
         {
-            return new DynProgramMethodCallNode(emptySpan, first, OperatorTranslation.KindToMethod(SyntaxKind.AdditionOperator), Utilities.AsArray(second));
+            return new DynProgramMethodCallNode(emptySpan, first, OperatorTranslation.KindToMethod(SyntaxKind.AdditionOperator), Dyn.Utilities.AsArray(second));
         }
         public static DynProgramExpressionNode Sub(this DynProgramExpressionNode first, DynProgramExpressionNode second)
         {
-            return new DynProgramMethodCallNode(emptySpan, first, OperatorTranslation.KindToMethod(SyntaxKind.SubtractionOperator), Utilities.AsArray(second));
+            return new DynProgramMethodCallNode(emptySpan, first, OperatorTranslation.KindToMethod(SyntaxKind.SubtractionOperator), Dyn.Utilities.AsArray(second));
         }
         public static DynProgramExpressionNode Eq(this DynProgramExpressionNode first, DynProgramExpressionNode second)
         {
-            return new DynProgramMethodCallNode(emptySpan, first, OperatorTranslation.KindToMethod(SyntaxKind.EqualityOperator), Utilities.AsArray(second));
+            return new DynProgramMethodCallNode(emptySpan, first, OperatorTranslation.KindToMethod(SyntaxKind.EqualityOperator), Dyn.Utilities.AsArray(second));
         }
         [DebuggerHidden]
         public static DynAssertionExpressionNode And(this DynAssertionExpressionNode first, DynAssertionExpressionNode second)

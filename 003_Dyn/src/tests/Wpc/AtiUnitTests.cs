@@ -2,7 +2,6 @@ namespace tests.Wpc
 {
   using System;
   using Xunit;
-  using Reflection;
   using Dyn.VerficationConditions;
   using Dyn.Diagnostics;
   using Dyn.Ast;

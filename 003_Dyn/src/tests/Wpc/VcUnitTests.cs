@@ -1,7 +1,6 @@
 namespace tests.Wpc
 {
   using Xunit;
-  using Reflection;
   using Dyn.VerficationConditions;
   using Dyn.Diagnostics;
   using tests.Utilities;

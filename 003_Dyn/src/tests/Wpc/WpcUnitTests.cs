@@ -3,7 +3,6 @@ namespace tests.Wpc
 	using System.Collections.Generic;
 	using System.Linq;
 	using Xunit;
-	using Reflection;
 	using Dyn.VerficationConditions;
 	using Dyn.Diagnostics;
 	using Dyn.Ast;

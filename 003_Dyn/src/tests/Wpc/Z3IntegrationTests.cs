@@ -8,9 +8,10 @@ namespace tests.Wpc
 {
   using tests.Utilities;
   using Z3 = Dyn.VerficationConditions.Z3Adapter.Z3Result;
+  [Collection("z3")]
   public static class Z3IntegrationTests
   {
-    private static string CONTEXT_SOURCE = "class numeric { method test() { @pred; } }";
+    private static string CONTEXT_SOURCE = "class numeric { method test() { @pred; } } class nullclass { }";
     private static IEnumerable<DynProgramClassNode> CONTEXT =
       Magic.ParseAll(Magic.Tokenize(CONTEXT_SOURCE), true, p => p.ParseClass());
     /// <summary>
@@ -25,6 +26,7 @@ namespace tests.Wpc
     [InlineData(Z3.Unsatisfiable, "('x > 0) implies ('x + 'x >= 'x)")]
     [InlineData(Z3.Unsatisfiable, "('x < 5 implies 'x < 10)")]
     [InlineData(Z3.Satisfiable, "('x < 10 implies 'x < 5)")]
+    [InlineData(Z3.Unsatisfiable, "\"ab\" == \"ab\"")]
     public static void Simple(Z3 expected, string input)
     {
       var expression = Magic.Parse(Magic.Tokenize(input), true, p => p.ParseAssertionExpression());
@@ -33,10 +35,10 @@ namespace tests.Wpc
 
     public static void AssertSimple(IEnumerable<DynProgramClassNode> context, DynAssertionExpressionNode expression, Z3Adapter.Z3Result expectedResult)
     {
-      // Same fixed solver path as the console tests; each call starts a new adapter with the
-      // shared context classes.
-      var z3 = new Z3Adapter("/mnt/private/install/z3-4.3.2.e8b04790cf20-x86-ubuntu-13.10/bin/z3", context, string.Empty);
-      var typedVcExpression = DynAssertionTypeInference.Run(Magic.ThrowOnError, e => null, expression, string.Empty);
+      // Same solver setting as the console tests; each call starts a new adapter with the shared
+      // context classes, and the condition is checked in the context's class numeric.
+      var z3 = new Z3Adapter(Constants.PATH_TO_Z3, context, string.Empty);
+      var typedVcExpression = DynAssertionTypeInference.Run(Magic.ThrowOnError, e => null, expression, "numeric");
       z3.DiagnosticInfo += Magic.ThrowOnError;
       // The message shows the typed expression, so a failure reports what inference actually
       // produced rather than the raw input.
