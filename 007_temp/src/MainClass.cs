@@ -6,7 +6,7 @@ namespace temp
 {
     class MainClass
     {
-        const string PATH_Z3 = "";
+        const string PATH_Z3 = "z3";
 
         public MainClass()
         {
@@ -14,18 +14,18 @@ namespace temp
 
         public static void Main(string[] args)
         {
-            RunConsole(@"--VERIFY /mnt/private/work/uni/PhD/thesis_sample.mine5/sorting-without-LA.dyn" + "\n\r");
+            RunConsole(@"--VERIFY 003_Dyn/src/tests/samples/case-studies/account.dyn" + "\n\r");
         }
 
         public static void RunConsole(string args)
         {
             Console.ResetColor();
 
-            // Splitting on both '\r' and '\n' with empty entries removed turns "--VERIFY path\n\r"
+            // Splitting on spaces, '\r' and '\n' with empty entries removed turns "--VERIFY path\n\r"
             // into exactly two arguments, with no blank ones.
-            Program.State state = Program.ParseArguments(args.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries));
+            Program.State state = Program.ParseArguments(args.Split(" \r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries));
             // Set after parsing, so this solver path replaces whatever the parsed arguments gave.
-            state.Z3 = @"/mnt/private/install/z3-4.3.2.e8b04790cf20-x86-ubuntu-13.10/bin/z3";
+            state.Z3 = PATH_Z3;
             Program.Run(state);
         }
     }
