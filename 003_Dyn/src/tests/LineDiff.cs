@@ -14,8 +14,8 @@ namespace tests {
         }
 
         public static void PrintLineDiff(Stream a, Stream b) {
-            using(var rx = new StreamReader(a))
-            using(var ry = new StreamReader(b)) {
+            using(var rx = new StreamReader(a, leaveOpen: true))
+            using(var ry = new StreamReader(b, leaveOpen: true)) {
                 var px = a.Position;
                 var py = b.Position;
 

@@ -15,6 +15,16 @@ namespace tests {
         }
 
         [Fact]
+        public static void StreamsStayReadable() {
+            // PrintLineDiff resets both positions, so the caller can read the streams again.
+            var a = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes("x\ny"));
+            var b = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes("x"));
+            LineDiff.PrintLineDiff(a, b);
+            Assert.Equal("x\ny", new System.IO.StreamReader(a).ReadToEnd());
+            Assert.Equal("x", new System.IO.StreamReader(b).ReadToEnd());
+        }
+
+        [Fact]
         public static void Test() {
             var empty = new int[0];
             var a = Dyn.Utilities.AsArray(1, 2);

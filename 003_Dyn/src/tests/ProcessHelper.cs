@@ -35,9 +35,9 @@ namespace tests
                 process.StartInfo.CreateNoWindow = true;
 
                 // AppendLine always adds Environment.NewLine, so captured output ends with a
-                // newline for every line received, including the null Data sent at end of stream.
-                process.OutputDataReceived += (sender, args) => outputBuilder.AppendLine(args.Data);
-                process.ErrorDataReceived += (sender, args) => errorBuilder.AppendLine(args.Data);
+                // newline for every line received; the null Data sent at end of stream is skipped.
+                process.OutputDataReceived += (sender, args) => { if (args.Data != null) outputBuilder.AppendLine(args.Data); };
+                process.ErrorDataReceived += (sender, args) => { if (args.Data != null) errorBuilder.AppendLine(args.Data); };
 
                 Assert.True(process.Start(), "Cannot start process");
                 // Asynchronous reads start before the input is written, so a child that fills its

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace tests
 {
@@ -30,9 +32,8 @@ namespace tests
         /// <returns>An enumerator of data fixtures for all samples.</returns>
         public static IEnumerable<object[]> All()
         {
-            // The wildcard directory covers every subfolder of samples, valid and examples
-            // included.
-            return Utils.FiXunit(Sample.GetFiles("samples/*/*.dyn"));
+            // Every subfolder of samples is searched, valid and examples included.
+            return Utils.FiXunit(Directory.GetDirectories("samples").SelectMany(d => Sample.GetFiles(d + "/*.dyn")));
         }
     }
 }

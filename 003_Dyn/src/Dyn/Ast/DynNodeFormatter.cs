@@ -360,7 +360,7 @@ namespace Dyn.Ast
         {
             return VisitEnumerable(
                 source,
-                builder, 0, false, (b, d, m) => LinebreakDelimeter(builder.Append(';'), d, m), VisitProgramStatement);
+                builder, depth, multiLine, (b, d, m) => LinebreakDelimeter(b.Append(';'), d, m), VisitProgramStatement);
         }
 
         static StringBuilder VisitProgramExpression(StringBuilder builder, DynProgramExpressionNode node, int depth, bool multiLine, int precedence)
@@ -460,7 +460,7 @@ namespace Dyn.Ast
             if (node.FalseBranch.Count > 0)
             {
                 LinebreakDelimeter(builder, depth, multiLine);
-                builder.Append(" else");
+                builder.Append("else");
                 LinebreakDelimeter(builder, depth + 1, multiLine);
                 VisitProgramStatements(builder, node.FalseBranch, depth + 1, multiLine);
             }

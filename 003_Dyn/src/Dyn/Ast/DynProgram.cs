@@ -565,6 +565,8 @@ namespace Dyn.Ast
                     return Transform((DynProgramMethodCallNode)node);
                 case DynProgramStatementNode.NodeKind.ConstructorCall:
                     return Transform((DynProgramConstructorCallNode)node);
+                case DynProgramStatementNode.NodeKind.ObjectCreation:
+                    return Transform((DynProgramObjectCreationNode)node);
                 case DynProgramStatementNode.NodeKind.InstanceVariable:
                 case DynProgramStatementNode.NodeKind.Variable:
                     return Transform((DynProgramVariableNode)node);
@@ -602,6 +604,8 @@ namespace Dyn.Ast
                     return Transform((DynProgramMethodCallNode)node);
                 case DynProgramStatementNode.NodeKind.ConstructorCall:
                     return Transform((DynProgramConstructorCallNode)node);
+                case DynProgramStatementNode.NodeKind.ObjectCreation:
+                    return Transform((DynProgramObjectCreationNode)node);
                 case DynProgramStatementNode.NodeKind.InstanceVariable:
                 case DynProgramStatementNode.NodeKind.Variable:
                     return Transform((DynProgramVariableNode)node);
@@ -628,6 +632,11 @@ namespace Dyn.Ast
         {
             return new DynProgramConstructorCallNode(node.Location, node.Name,
                 node.Arguments.Transform(Transform));
+        }
+
+        public virtual DynProgramExpressionNode Transform(DynProgramObjectCreationNode node)
+        {
+            return new DynProgramObjectCreationNode(node.Location, node.ClassName);
         }
 
         public virtual DynProgramVariableNode Transform(DynProgramVariableNode node)

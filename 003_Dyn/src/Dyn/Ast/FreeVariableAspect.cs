@@ -69,9 +69,9 @@ namespace Dyn.Ast
                     free.AddRange(FreeVariables(ifThenElse.FalseBranch));
                     return free;
                 }
-                // Instance-variable accesses contribute nothing here, even though the node holds a
-                // target expression.
+                // An instance-variable access contributes the variables of its target expression.
                 case DynAssertionExpressionNode.NodeKind.InstanceVariable:
+                    return FreeVariables(((DynAssertionInstanceVariableNode)node).Expression);
                 case DynAssertionExpressionNode.NodeKind.Numeric:
                 case DynAssertionExpressionNode.NodeKind.String:
                     return new List<string>();

@@ -445,8 +445,7 @@ namespace Dyn.Ast
                     return "op_mod";
             }
 
-            // The parameter name passed here is "op", not "kind".
-            throw Guard.EnumOutOfRangeException("op", kind);
+            throw Guard.EnumOutOfRangeException("kind", kind);
         }
     }
 }

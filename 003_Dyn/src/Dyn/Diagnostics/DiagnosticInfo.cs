@@ -15,7 +15,7 @@ namespace Dyn.Diagnostics
     {
       // Span is not checked; only the message and the numeric severity value are validated.
       Guard.EnsureNotNull("message", message);
-      Guard.EnsureEnumDefined<DiagnosticSeverity>("level", (int)severity);
+      Guard.EnsureEnumDefined<DiagnosticSeverity>("severity", (int)severity);
       _span = span;
       _message = message;
       _severity = severity;

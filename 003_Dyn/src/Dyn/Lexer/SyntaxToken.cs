@@ -124,7 +124,7 @@ namespace Dyn.Lexer
                 case SyntaxKind.IdentifierKind:
                 case SyntaxKind.StringKind:
                 case SyntaxKind.CommentKind:
-                    result = unchecked(result * 16777619) ^ _stringValue.GetHashCode();
+                    result = unchecked(result * 16777619) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(_stringValue);
                     break;
             }
 

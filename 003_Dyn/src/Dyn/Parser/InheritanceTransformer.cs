@@ -157,8 +157,7 @@ namespace Dyn.Parser
                 }
                 
                 // visited is shared across the parent's methods. Two parent methods ending up with
-                // the same name, for example through a rename, report an override error on the
-                // repeated collision.
+                // the same name, for example through a rename, report an override error.
                 HandleMethod(diagnostic, currentClass, methods, visited, renamedMethod);
             }
 
@@ -223,8 +222,8 @@ namespace Dyn.Parser
             // not that it was defined, but that it has been visited partially includes the overriden methods
             if (methods.ContainsKey(method.Name))
             {
-                // A name already in visited was overridden once before, so another definition is
-                // an error.
+                // A name already in visited was defined once before in this class, so another
+                // definition is an error.
                 if (visited.Contains(method.Name))
                 {
                     OnRaiseDiagnostic(diagnostic, DiagnosticSeverity.Error, element.Location, string.Format("Overriding method {0} in class {1}.", method.Name, element.Name));
@@ -237,9 +236,9 @@ namespace Dyn.Parser
                 {
                     OnRaiseDiagnostic(diagnostic, DiagnosticSeverity.Error, element.Location, string.Format("Arity mismatch after overriding method {0} in class {1}.", method.Name, element.Name));
                 }
-
-                visited.Add(method.Name);
             }
+
+            visited.Add(method.Name);
 
             // The last definition always wins, whether or not a diagnostic was raised.
             methods[method.Name] = method;

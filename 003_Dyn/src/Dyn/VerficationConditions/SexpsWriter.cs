@@ -67,6 +67,7 @@ namespace Dyn.VerficationConditions
       if (tail)
         _writer.Write(" ");
       _writer.Write(atom);
+      tail = true;
       uniqueCounter++;
       return this;
     }

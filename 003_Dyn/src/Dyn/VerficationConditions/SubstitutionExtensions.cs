@@ -143,8 +143,8 @@ namespace Dyn.VerficationConditions
           // that is not an if-then-else is false.
           case DynAssertionExpressionNode.NodeKind.Equality:
             var v = AstExtensions.Assertions.r;
-            var isResultFirst = AstExtensions.Normal.Equals(v, node.First);
-            var isResultSecond = AstExtensions.Normal.Equals(v, node.Second);
+            var isResultFirst = AstExtensions.IgnoreLocation.Equals(v, node.First);
+            var isResultSecond = AstExtensions.IgnoreLocation.Equals(v, node.Second);
             if (isResultFirst && isResultSecond)
               return AstExtensions.Assertions.True;
             else if (isResultFirst && !isResultSecond && node.Second.Kind != DynAssertionExpressionNode.NodeKind.IfThenElse)

@@ -143,11 +143,10 @@ namespace Dyn.VerficationConditions
                         return Z3Result.Invalid;
                     }
 
-                    // A copy of the same input goes to a file under /tmp, one per run id, for
-                    // later inspection.
-                    var wtr = new StreamWriter("/tmp/z3-" + _run_id + ".smt");
-                    WriteInput(wtr, annotatedExpression);
-                    wtr.Dispose();
+                    // A copy of the same input goes to a file in the temporary folder, one per run
+                    // id, for later inspection.
+                    using (var wtr = new StreamWriter(Path.Combine(Path.GetTempPath(), "z3-" + _run_id + ".smt")))
+                        WriteInput(wtr, annotatedExpression);
 
                     WriteInput(process.StandardInput, annotatedExpression);
                     // Closing stdin ends the input so the solver gives its answer.
@@ -199,7 +198,7 @@ namespace Dyn.VerficationConditions
         {
             // Only the first output line is checked against sat or unsat; anything else is read to
             // the end and reported as an error.
-            var result = reader.ReadLine().TrimEnd();
+            var result = reader.ReadLine()?.TrimEnd();
 
             var span = new Span("z3.out", 0, 0, 0, 0);
 

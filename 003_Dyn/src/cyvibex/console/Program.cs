@@ -335,11 +335,12 @@ namespace cyvibex.console
             // need type information of primitives 
             foreach (var fn in args.Files)
             {
+                // A path given twice is read once, so its classes are not defined twice.
+                if (args.FileContentMapper.ContainsKey(fn))
+                    continue;
                 try
                 {
                     var contents = File.ReadAllText(fn);
-                    // Adding the same path twice throws ArgumentException, which the IOException
-                    // handler does not catch.
                     args.FileContentMapper.Add(fn, contents);
                     result.AddRange(Utilities.TokenizeWithoutEOS(fn, contents));
                 }

@@ -31,6 +31,15 @@ namespace tests.Ast
             RandomHashCodeEqualityTestInner<DynHoareNode>(seed, count, DynFuzzer.Programs, DynNodeFormatter.ToSource);
         }
 
+        [Fact]
+        public static void TokenHashCodeFollowsEquality()
+        {
+            // Identifiers compare ignoring case, so their hash codes must agree as well.
+            var span = new Dyn.Lexer.Span(FILE_NAME, 0, 0, 0, 2);
+            var set = new HashSet<Dyn.Lexer.SyntaxToken> { new Dyn.Lexer.SyntaxToken(Dyn.Lexer.SyntaxKind.IdentifierKind, span, "Ab") };
+            Assert.Contains(new Dyn.Lexer.SyntaxToken(Dyn.Lexer.SyntaxKind.IdentifierKind, span, "aB"), set);
+        }
+
         private static void RandomHashCodeEqualityTestInner<T>(int seed, int count, AstFuzzer fuzzer, Func<T, string> formatter)
         {
             var rnd = new Random(seed);

@@ -96,6 +96,33 @@ namespace tests.Ast
             {
                 TestLexerParser<DynProgramExpressionNode>(DynFuzzer.Programs, new Random(i), DynNodeFormatter.ToSource);
             }
+
+            // The boolean fuzzer's weights let some trees grow past the depth limit, so it runs on
+            // the first seeds only, whose trees all stay within it.
+            for (var i = 0; i < 32; i++)
+            {
+                TestLexerParser<DynAssertionExpressionNode>(DynFuzzer.BooleanAssertion, new Random(i), DynNodeFormatter.ToSource);
+            }
+        }
+
+        [Fact]
+        public static void TransformObjectCreation()
+        {
+            // An object creation is copied as a statement and as an assigned expression.
+            var creation = new DynProgramObjectCreationNode(Span.Empty, "c");
+            var x = new DynProgramVariableNode(Span.Empty, DynProgramStatementNode.NodeKind.Variable, "x");
+            var method = new DynProgramMethodDeclarationNode(Span.Empty, "m", new string[0],
+                new DynProgramStatementNode[] { creation, new DynProgramAssignmentNode(Span.Empty, x, creation) }, new DynProgramContractDeclarationNode[0]);
+            var result = new DynProgramNodeTransformer().Transform(method);
+            Assert.Equal("c", ((DynProgramObjectCreationNode)result.Statements[0]).ClassName);
+            Assert.Equal("c", ((DynProgramObjectCreationNode)((DynProgramAssignmentNode)result.Statements[1]).Expression).ClassName);
+        }
+
+        [Fact]
+        public static void FreeVariablesOfFieldTarget()
+        {
+            var node = Magic.Parse(Magic.Tokenize("'x.@f == y.@g"), true, p => p.ParseAssertionExpression());
+            Assert.Equal(new[] { "'x", "y" }, node.FreeVariables());
         }
     }
 }

@@ -69,15 +69,15 @@ namespace tests.Ast
 
         /// <summary>
         /// The result is one uppercase letter followed by 1 to 3 tail characters, so it is 2 to 4
-        /// characters long. depth is not used. r.Next(Length - 1) yields indices 0..Length-2.
+        /// characters long. depth is not used. r.Next(Length) yields indices 0..Length-1.
         /// </summary>
         private static string FuzzyIdentifier(Random r, int depth)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(IDENTIFIER_HEAD[r.Next(IDENTIFIER_HEAD.Length - 1)]);
+            sb.Append(IDENTIFIER_HEAD[r.Next(IDENTIFIER_HEAD.Length)]);
             for (int i = 0, min = 1 + r.Next(3); i < min; i++)
             {
-                sb.Append(IDENTIFIER_TAIL[r.Next(IDENTIFIER_TAIL.Length - 1)]);
+                sb.Append(IDENTIFIER_TAIL[r.Next(IDENTIFIER_TAIL.Length)]);
             }
             return sb.ToString();
         }
@@ -143,6 +143,7 @@ namespace tests.Ast
             // type that the builder's weights refer to.
             var fuzzers = new AstFuzzer
             {
+                { (r, d) => DynAssertionExpressionNode.NodeKind.Equality },
                 { subtype },
                 { (r, d) => new DynAssertionIfThenElseNode(Span.Empty, _BA.Fuzzy<DynAssertionExpressionNode>(r, d + 1), _OA.Fuzzy<DynAssertionExpressionNode>(r, d + 1), _OA.Fuzzy<DynAssertionExpressionNode>(r, d + 1)) },
                 { (r, d) => new DynAssertionInstanceVariableNode(Span.Empty, _OA.Fuzzy<DynAssertionExpressionNode>(r, d + 1), FuzzyIdentifier(r, d)) },
@@ -189,10 +190,10 @@ namespace tests.Ast
                 () => _BA, () => _BA, () => _BA, () => _BA,
             };
 
-            DynAssertionExpressionNode.NodeKind[] quantifierVariableKind = new Dyn.Ast.DynAssertionExpressionNode.NodeKind[]
+            DynAssertionExpressionNode.NodeKind[] quantifierKind = new Dyn.Ast.DynAssertionExpressionNode.NodeKind[]
             {
-                DynAssertionExpressionNode.NodeKind.AssertionVariable,
-                DynAssertionExpressionNode.NodeKind.ProgramVariable,
+                DynAssertionExpressionNode.NodeKind.Existential,
+                DynAssertionExpressionNode.NodeKind.Universal,
             };
 
             string[] quantifierVariableType = new string[]
@@ -203,11 +204,11 @@ namespace tests.Ast
                 "string",
             };
 
-            // Null and Self serve as the leaf values for this generator.
+            // True and False serve as the leaf values for this generator.
             DynAssertionVariableNode[] defaultBoolean = new DynAssertionVariableNode[]
             {
-                Dyn.Ast.AstExtensions.Assertions.Null,
-                Dyn.Ast.AstExtensions.Assertions.Self,
+                Dyn.Ast.AstExtensions.Assertions.True,
+                Dyn.Ast.AstExtensions.Assertions.False,
             };
 
             DynAssertionExpressionNode.NodeKind[] booleanOperator = new DynAssertionExpressionNode.NodeKind[]
@@ -259,7 +260,7 @@ namespace tests.Ast
                     (r, d) =>
                         new DynAssertionQuantifierNode(
                             Span.Empty,
-                            Utils.Random(quantifierVariableKind, r),
+                            Utils.Random(quantifierKind, r),
                             FuzzyIdentifier(r, d),
                             Utils.Random(quantifierVariableType, r),
                             _BA.Fuzzy<DynAssertionExpressionNode>(r, d + 1))

@@ -55,9 +55,11 @@ namespace tests.Ast {
             lock(_sync) {
                 // Each entry owns the range from its start up to the next start. If r.Next draws 7
                 // with starts [0,3,3,10], the search misses and ~index is 3, so index 2 is picked;
-                // a zero weight gives an empty range that is never the last match.
+                // a hit may land on any entry sharing that start, so the last of them is taken, as
+                // a zero weight gives an empty range.
                 var index = _first.BinarySearch(r.Next(_maximum));
                 if(index < 0) index = ~index - 1;
+                while(index + 1 < _first.Count && _first[index + 1] == _first[index]) index++;
                 return _second[index];
             }
         }

@@ -29,9 +29,21 @@ namespace tests.Parser
             {
                 current.AddRange(STD_LIB_CLASSES);
             }
-            current.AddRange(Magic.ParseAll(Magic.Tokenize(source), true, p => p.ParseClass()));
+            current.AddRange(Magic.ParseAll(Magic.Simplify(Magic.Tokenize(source)), true, p => p.ParseClass()));
             // Any unresolved base class reports through ThrowOnError and fails the sample.
             InheritanceTransformer.Transform(Magic.ThrowOnError, current);
+        }
+
+        [Fact]
+        public static void MethodDefinedTwice()
+        {
+            // Overriding an inherited method once is allowed; a second definition in the same
+            // class is reported.
+            var current = new List<DynProgramClassNode>(STD_LIB_CLASSES);
+            current.AddRange(Magic.ParseAll(Magic.Tokenize("class c { method op_equal(o) { o } method m() { 1 } method m() { 2 } }"), true, p => p.ParseClass()));
+            var errors = new List<string>();
+            InheritanceTransformer.Transform((s, e) => errors.Add(e.Info.Message), current);
+            Assert.Equal(new[] { "Overriding method m in class c." }, errors);
         }
     }
 }

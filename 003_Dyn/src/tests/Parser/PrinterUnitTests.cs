@@ -44,6 +44,15 @@ namespace tests.Parser
             Assert.Equal("!15.@C2M", DynNodeFormatter.ToSource(Magic.Parse(Magic.Tokenize("!15.@C2M"), true, p => p.ParseAssertionExpression())));
         }
 
+        [Fact]
+        public static void MethodBodyMultiLine()
+        {
+            // Each statement of a body, branch or loop stands on its own indented line.
+            var method = Magic.Parse(Magic.Tokenize("method m(a) { x = 1; if a then x = 2; x = 3 else x = 4 end; x }"), true, p => p.ParseMethodDeclaration());
+            Assert.Equal("method m(a)\n{\n   x = 1;\n   if a then\n      x = 2;\n      x = 3\n   else\n      x = 4\n   end;\n   x\n}",
+                DynNodeFormatter.ToSource(method).Replace("\r", string.Empty));
+        }
+
         /// <summary>
         /// Assertion variables print with a leading quote, as the Difficult expectations show. The
         /// local r in other tests is a program-variable node and prints bare.
@@ -414,7 +423,7 @@ namespace tests.Parser
         }
 
         [Theory]
-        [MemberData("DoubleSource", "\nR: y = x\nL: x && x, x || b\nR: x == x, x === x\nL: x < x, x <= x, x > x, x >= x\nL: x is_a? y\nL: x + x, x - x\nL: x * x, x / x, x % x\nL: x.y()", "x")]
+        [MemberData("DoubleSource", "\nR: y = x\nL: x && x, x || x\nR: x == x, x === x\nL: x < x, x <= x, x > x, x >= x\nL: x is_a? y\nL: x + x, x - x\nL: x * x, x / x, x % x\nL: x.y()", "x")]
         public static void DoubleProgram(string without, string with, bool requiresParenthesis)
         {
             TestDouble(without, with, p => p.ParseProgramExpression(), DynNodeFormatter.ToSource, requiresParenthesis);

@@ -87,5 +87,13 @@ self.a(null, null)
       Assert.Equal(DynNodeFormatter.ToSource(hoare.PreCondition), DynNodeFormatter.ToSource(actual));
   		AssertExtensions.SyntaxEqual(DynNodeFormatter.ToSource(hoare.PreCondition), DynNodeFormatter.ToSource(actual));
     }
+
+    [Fact]
+    public static void ObjectCreationResult()
+    {
+      // A fresh object equals only itself, whatever location the parsed result variable has.
+      var post = Magic.Parse(Magic.Tokenize("result == self && result == result"), true, p => p.ParseAssertionExpression());
+      Assert.Equal("false && true", DynNodeFormatter.ToSource(post.Substitute("test1")));
+    }
 	}
 }
