@@ -27,8 +27,8 @@ namespace tests
     /// </summary>
     public static void PrintLineDiff(Stream a, Stream b)
     {
-      using (var aReader = new StreamReader(a))
-      using (var bReader = new StreamReader(b))
+      using (var aReader = new StreamReader(a, leaveOpen: true))
+      using (var bReader = new StreamReader(b, leaveOpen: true))
       {
         var apos = a.Position;
         var bpos = b.Position;
@@ -251,7 +251,8 @@ namespace tests
                 Math.Max(lengths[aIndex + midOffset], lengths[aIndex - 1 + midOffset]);
             lengths[aIndex + midOffset] = value;
           }
-          midOffset = -midOffset;
+          // Switches between the two rows.
+          midOffset = aLen + 1 - midOffset;
         }
       }
 

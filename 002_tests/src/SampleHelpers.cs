@@ -3,6 +3,7 @@ namespace tests
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
 
     using Xunit;
 
@@ -85,7 +86,7 @@ namespace tests
         /// <returns>Returns as <see cref="IEnumerable{T}"/>.</returns>
         public static IEnumerable<object[]> All()
         {
-            return Sample.GetFiles("samples/*/*.dyn").FiXunit();
+            return Directory.GetDirectories("samples").SelectMany(e => Sample.GetFiles(e + "/*.dyn")).FiXunit();
         }
     }
 }

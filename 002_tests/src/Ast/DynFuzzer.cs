@@ -15,12 +15,12 @@ namespace tests.Ast
             var sb = new StringBuilder();
             // Picks one uppercase head letter, so an identifier never starts with a digit or
             // underscore.
-            sb.Append(IDENTIFIER_HEAD[r.Next(IDENTIFIER_HEAD.Length - 1)]);
+            sb.Append(IDENTIFIER_HEAD[r.Next(IDENTIFIER_HEAD.Length)]);
             // One to three tail characters, so identifiers are two to four characters long.
             var end = 1 + r.Next(3);
             for (int i = 0; i < end; i++)
             {
-                sb.Append(IDENTIFIER_TAIL[r.Next(IDENTIFIER_TAIL.Length - 1)]);
+                sb.Append(IDENTIFIER_TAIL[r.Next(IDENTIFIER_TAIL.Length)]);
             }
            
             return sb.ToString();

@@ -63,6 +63,10 @@ namespace tests.Ast {
                     // range that contains the draw.
                     index = ((~index) - 1);
                 }
+                // A draw may hit any entry sharing a start; the last of them owns the range, as a
+                // zero weight gives an empty one.
+                while (index + 1 < _first.Count && _first[index + 1] == _first[index])
+                    index++;
                 return _second[index];
             }
         }

@@ -145,9 +145,9 @@ namespace tests.Lexer {
 			if (current == next)
 				return IncompatibilityEquivalenceGroups(current) > 0;
 			
-			// Different kinds clash only when they share a group, which happens only between
-			// negative groups.
-			return IncompatibilityEquivalenceGroups(current) != IncompatibilityEquivalenceGroups(next);
+			// Different kinds clash when both are in negative groups, such as an identifier next to
+			// a keyword.
+			return IncompatibilityEquivalenceGroups(current) > 0 || IncompatibilityEquivalenceGroups(next) > 0;
 		}
 		
 		private static void AssertLexer(string fileName, params SyntaxToken[] source)
@@ -245,10 +245,9 @@ namespace tests.Lexer {
 		public static IEnumerable<SyntaxToken> GenerateTokens(string fileName, int seed, int count, Func<SyntaxKind, SyntaxKind, bool> followUp)
 		{
 			var mt = new Random(seed);
-			// The first kind may be end of file; it has no entry in followUpDict, and the lookup
-			// then throws.
-			var currentKind = Tokens.KINDS.Random(mt);
             var normalKinds = Tokens.KINDS.Where(e => e != SyntaxKind.EndOfFileToken).ToArray();
+			// The first kind is never end of file, which has no entry in followUpDict.
+			var currentKind = normalKinds.Random(mt);
             var followUpDict = normalKinds.ToDictionary(e => e, e => normalKinds.Where(f => followUp(e,f)).ToArray() );
 
             for (var index = 0; index < count; index ++) {

@@ -23,7 +23,7 @@ namespace tests.Lexer {
             }
             var current = new T[rank];
             int i = 0;
-            var iter = source.GetEnumerator();
+            using var iter = source.GetEnumerator();
             for (;i < rank && iter.MoveNext(); i++) {
                 current[i] = iter.Current;
             }

@@ -98,7 +98,7 @@ namespace tests.Utilities
         private static void RunFact(MethodInfo method, FactAttribute fact)
         {
             // Tests are invoked with a null target, so only static methods can run; an instance
-            // method fails.
+            // method is reported as failed.
             Console.Write("Fact {0}.{1}: ", method.DeclaringType.Name, method.Name);
 
             // Skip is read from a second lookup that also searches inherited attributes, but the
@@ -115,7 +115,7 @@ namespace tests.Utilities
                 method.Invoke(null, null);
                 WriteColoredResult(ConsoleColor.DarkGreen, "Passed", ".");
             }
-            catch (TargetInvocationException)
+            catch (Exception e) when (e is TargetInvocationException || e is TargetException)
             {
                 WriteColoredResult(ConsoleColor.DarkRed, "Failed", ".");
             }
@@ -147,7 +147,7 @@ namespace tests.Utilities
                     method.Invoke(null, args);
                     passed++;
                 }
-                catch (TargetInvocationException ex)
+                catch (Exception ex) when (ex is TargetInvocationException || ex is TargetException)
                 {
                     failed++;
 

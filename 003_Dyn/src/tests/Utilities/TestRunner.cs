@@ -89,7 +89,7 @@ namespace tests.Utilities
                     method.Invoke(null, null);
                     WriteColoredResult(ConsoleColor.DarkGreen, "Passed", ".");
                 }
-                catch (TargetInvocationException)
+                catch (Exception e) when (e is TargetInvocationException || e is TargetException)
                 {
                     WriteColoredResult(ConsoleColor.DarkRed, "Failed", ".");
                 }
@@ -122,7 +122,7 @@ namespace tests.Utilities
                         // failures.
                         ++all;
                     }
-                    catch (TargetInvocationException exc)
+                    catch (Exception exc) when (exc is TargetInvocationException || exc is TargetException)
                     {
                         ++failures;
                         failedCase.AppendLine($"  Test {caseId}:");
