@@ -15,7 +15,7 @@ namespace tests {
 
         [Fact]
         public static void AllSamplesAreFound() {
-            Assert.Equal(Sample.GetFiles("samples/valid/*.dyn").Count() + Sample.GetFiles("samples/examples/*.dyn").Count() + Sample.GetFiles("samples/case-studies/*.dyn").Count(),
+            Assert.Equal(SampleHelpers.Valid().Count() + SampleHelpers.Examples().Count() + Cli.CaseStudies.Files().Count(),
                 SampleHelpers.All().Count());
         }
 
