@@ -364,15 +364,15 @@ namespace Dyn.Lexer
                 // pair can be matched with a single case.
                 switch ((value[0] << 8) | value[1])
                 {
-                    case 9766:
+                    case ('&' << 8) | '&':
                         return new SyntaxToken(SyntaxKind.AndOperator, span);
-                    case 31868:
+                    case ('|' << 8) | '|':
                         return new SyntaxToken(SyntaxKind.OrOperator, span);
-                    case 15421:
+                    case ('<' << 8) | '=':
                         return new SyntaxToken(SyntaxKind.LessThanOrEqualOperator, span);
-                    case 15933:
+                    case ('>' << 8) | '=':
                         return new SyntaxToken(SyntaxKind.GreaterThanOrEqualOperator, span);
-                    case 15677:
+                    case ('=' << 8) | '=':
                         return new SyntaxToken(SyntaxKind.EqualityOperator, span);
                 }
             }
