@@ -26,52 +26,44 @@ namespace Dyn.Ast
         {
             // The unary node is created from the value alone, so the node kind is set by that
             // constructor rather than passed here.
-            var node = new DynAssertionUnaryNode(span, value);
-            return node;
+            return new DynAssertionUnaryNode(span, value);
         }
 
         public static DynAssertionExpressionNode And(this DynAssertionExpressionNode first, Span span, DynAssertionExpressionNode second)
         {
-            var node = new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.And, first, second);
-            return node;
+            return new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.And, first, second);
         }
 
         public static DynAssertionExpressionNode Implies(this DynAssertionExpressionNode first, DynAssertionExpressionNode second)
         {
             // Unlike the other combinators, this takes no span, so implications always carry
             // Span.Empty.
-            var node = new DynAssertionBinaryNode(Span.Empty, DynAssertionExpressionNode.NodeKind.Implies, first, second);
-            return node;
+            return new DynAssertionBinaryNode(Span.Empty, DynAssertionExpressionNode.NodeKind.Implies, first, second);
         }
 
         public static DynAssertionExpressionNode Addition(this DynAssertionExpressionNode first, Span span, DynAssertionExpressionNode second)
         {
-            var node = new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.Addition, first, second);
-            return node;
+            return new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.Addition, first, second);
         }
 
         public static DynAssertionExpressionNode Multiplication(this DynAssertionExpressionNode first, Span span, DynAssertionExpressionNode second)
         {
-            var node = new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.Multiplication, first, second);
-            return node;
+            return new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.Multiplication, first, second);
         }
 
         public static DynAssertionExpressionNode Or(this DynAssertionExpressionNode first, Span span, DynAssertionExpressionNode second)
         {
-            var node = new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.Or, first, second);
-            return node;
+            return new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.Or, first, second);
         }
 
         public static DynAssertionExpressionNode Equality(this DynAssertionExpressionNode first, Span span, DynAssertionExpressionNode second)
         {
-            var node = new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.Equality, first, second);
-            return node;
+            return new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.Equality, first, second);
         }
 
         public static DynAssertionExpressionNode GreaterThan(this DynAssertionExpressionNode first, Span span, DynAssertionExpressionNode second)
         {
-            var node = new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.GreaterThan, first, second);
-            return node;
+            return new DynAssertionBinaryNode(span, DynAssertionExpressionNode.NodeKind.GreaterThan, first, second);
         }
 
         public static DynProgramExpressionNode TransformNumber(Span span, int value)

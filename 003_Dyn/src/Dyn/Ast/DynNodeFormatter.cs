@@ -473,27 +473,27 @@ namespace Dyn.Ast
             result = 0;
             if (node.Kind == DynProgramStatementNode.NodeKind.ConstructorCall)
             {
-                var node1 = (DynProgramConstructorCallNode)node;
-                return AstExtensions.IgnoreLocation.Equals(node1, AstExtensions.Programs.Zero);
+                var constructorCall = (DynProgramConstructorCallNode)node;
+                return AstExtensions.IgnoreLocation.Equals(constructorCall, AstExtensions.Programs.Zero);
             }
             if (node.Kind != DynProgramStatementNode.NodeKind.MethodCall)
                 return false;
-            var node2 = (DynProgramMethodCallNode)node;
+            var methodCall = (DynProgramMethodCallNode)node;
             // Peels nested zero-argument "succ" calls, counting one per layer, and succeeds only
             // when the innermost receiver equals the zero constructor ignoring source locations.
             // For succ(succ(zero)) the result is 2. Any other receiver kind, or a "succ" carrying
             // arguments, yields false.
-            while (Ordinal.Equals("succ", node2.Name) && node2.Arguments.Count == 0)
+            while (Ordinal.Equals("succ", methodCall.Name) && methodCall.Arguments.Count == 0)
             {
                 result++;
-                if (node2.Expression.Kind == DynProgramStatementNode.NodeKind.ConstructorCall)
+                if (methodCall.Expression.Kind == DynProgramStatementNode.NodeKind.ConstructorCall)
                 {
-                    if (AstExtensions.IgnoreLocation.Equals(node2.Expression, (DynProgramExpressionNode)AstExtensions.Programs.Zero))
+                    if (AstExtensions.IgnoreLocation.Equals(methodCall.Expression, AstExtensions.Programs.Zero))
                         return true;
                 }
-                if (node2.Expression.Kind != DynProgramStatementNode.NodeKind.MethodCall)
+                if (methodCall.Expression.Kind != DynProgramStatementNode.NodeKind.MethodCall)
                     return false;
-                node2 = (DynProgramMethodCallNode)node2.Expression;
+                methodCall = (DynProgramMethodCallNode)methodCall.Expression;
             }
             return false;
         }
@@ -520,7 +520,7 @@ namespace Dyn.Ast
                 // Only a chain ending exactly at the empty-string constructor counts as a literal;
                 // a chain ending at any other receiver leaves the out value null and returns
                 // false.
-                if (AstExtensions.IgnoreLocation.Equals(mc.Expression, (DynProgramExpressionNode)AstExtensions.Programs.EmptyString))
+                if (AstExtensions.IgnoreLocation.Equals(mc.Expression, AstExtensions.Programs.EmptyString))
                 {
                     result = builder.ToString();
                     return true;
@@ -578,7 +578,7 @@ namespace Dyn.Ast
         {
             // A call whose receiver equals the global object, ignoring location, prints without a
             // receiver and dot.
-            if (!AstExtensions.IgnoreLocation.Equals(node.Expression, (DynProgramExpressionNode)AstExtensions.Programs.Global))
+            if (!AstExtensions.IgnoreLocation.Equals(node.Expression, AstExtensions.Programs.Global))
             {
                 // The receiver is visited at the call's own precedence, so an operator expression
                 // as receiver gets parentheses.

@@ -54,8 +54,8 @@ namespace Dyn.Ast
         public enum NodeKind
         {
             /// <summary>
-            /// The order of these members carries no meaning in the shown code. Dispatch and
-            /// validation name each member explicitly.
+            /// The order of these members carries no meaning. Dispatch and validation name each
+            /// member explicitly.
             /// </summary>
             Assert,
             Assignment,

@@ -268,7 +268,6 @@ namespace Dyn.Parser
             Accept(Current.Kind);
 
             string quantVariable, type;
-            Span second = Current.Span;
             // Operator precedence groups the first alternative as (!in && !colon) || type == null.
             // If neither separator is present, no type is parsed. The other error paths report at
             // the quantifier's start.
@@ -375,8 +374,7 @@ namespace Dyn.Parser
         /// </summary>
         private DynAssertionExpressionNode ParseAssertionBinaryExpression(DynAssertionExpressionNode left, DynAssertionExpressionNode.NodeKind nodeKind, bool isLeftAssoc)
         {
-            // Stays unused; the node's span runs from the start of left up to the current token.
-            Span first = Current.Span;
+            // The node's span runs from the start of left up to the current token.
             Accept(Current.Kind);
             // When the right operand fails, null is returned with no diagnostic. The Pratt loop
             // then falls back to the left operand.

@@ -63,13 +63,13 @@ namespace Dyn.Parser
             // A snapshot of the original, unflattened nodes. Iterating it while the loop writes to
             // elements keeps the enumeration valid.
             var classList = elements.Values.ToList();
-            bool stopped;
+            bool progressed;
             do
             {
                 // Set to true whenever a class is flattened in this pass. Passes repeat until one
                 // makes no progress. For example, with a < b < object, b is flattened in one pass
                 // and a after b is visited.
-                stopped = false;
+                progressed = false;
                 foreach (var element in classList)
                 {
                     if (visited.Contains(element.Name))
@@ -93,13 +93,12 @@ namespace Dyn.Parser
                         parent = InheritanceTransformer.EMPTY_ROOT;
                     }
 
-                    var udpatedClass = HandleClass(diagnostic, element, parent);
-                    elements[element.Name] = udpatedClass;
+                    elements[element.Name] = HandleClass(diagnostic, element, parent);
                     visited.Add(element.Name);
-                    stopped = true;
+                    progressed = true;
                 }
             }
-            while (stopped);
+            while (progressed);
 
             // Anything still unvisited after the fixpoint had a parent that was never flattened,
             // which means a cycle.
@@ -182,9 +181,7 @@ namespace Dyn.Parser
 
             // The flattened class always has "object" as its parent and no renames, so it can act
             // as a parent without being renamed again.
-            var result = new DynProgramClassNode(currentClass.Location, currentClass.Name, "object", null, methods.Values.AsImmutableList(), contracts);
-
-            return result;
+            return new DynProgramClassNode(currentClass.Location, currentClass.Name, "object", null, methods.Values.AsImmutableList(), contracts);
         }
 
         /// <summary>

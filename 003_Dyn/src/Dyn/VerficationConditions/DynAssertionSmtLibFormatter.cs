@@ -15,7 +15,7 @@ namespace Dyn.VerficationConditions
     public static partial class DynAssertionSmtLibFormatter
     {
         /// <summary>
-        /// Declared but not read or written by any method shown here.
+        /// Not read or written by any method.
         /// </summary>
         static Dictionary<string, int> symbolids;
         /// <summary>

@@ -56,35 +56,30 @@ namespace Dyn.VerficationConditions
             {
                 get
                 {
-                    var r = _valid;
-                    return r;
+                    return _valid;
                 }
             }
             public DynAssertionExpressionNode Expression
             {
                 get
                 {
-                    var r = _expr ?? AstExtensions.Assertions.False;
-                    return r;
+                    return _expr ?? AstExtensions.Assertions.False;
                 }
             }
             public String ClassName
             {
                 get
                 {
-                    var r = _classname;
-                    return r;
+                    return _classname;
                 }
             }
             public IEnumerator<KeyValuePair<String, InferredType>> GetEnumerator()
             {
-                var r = (_unbound ?? EMPTY).GetEnumerator();
-                return r;
+                return (_unbound ?? EMPTY).GetEnumerator();
             }
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
             {
-                var r = ((IEnumerable<KeyValuePair<String, InferredType>>)this).GetEnumerator();
-                return r;
+                return ((IEnumerable<KeyValuePair<String, InferredType>>)this).GetEnumerator();
             }
         }
 
@@ -328,8 +323,7 @@ namespace Dyn.VerficationConditions
         {
             get
             {
-                var r = _isValid;
-                return r;
+                return _isValid;
             }
             set
             {
@@ -429,10 +423,9 @@ namespace Dyn.VerficationConditions
 
         private InferredType VisitNumeric(InferredType inferred, DynAssertionNumericNode expression)
         {
-            var result = this.Combine(expression.Location, InferredType.Numeric, inferred,
-                                      String.Format("Type of Expression {0}",
-                                                    DynNodeFormatter.ToSource(expression)));
-            return result;
+            return this.Combine(expression.Location, InferredType.Numeric, inferred,
+                                String.Format("Type of Expression {0}",
+                                              DynNodeFormatter.ToSource(expression)));
         }
 
 
@@ -564,24 +557,21 @@ namespace Dyn.VerficationConditions
             // then 1 else "a"" reports an error.
             InferredType trueType = this.Visit(inferred, expression.TrueBranch);
             InferredType falseType = this.Visit(inferred, expression.FalseBranch);
-            InferredType result = this.Combine(expression.Location, trueType, falseType,
-                                      String.Format("Type of Expression {0}", DynNodeFormatter.ToSource(expression)));
-            return result;
+            return this.Combine(expression.Location, trueType, falseType,
+                                String.Format("Type of Expression {0}", DynNodeFormatter.ToSource(expression)));
         }
 
         private InferredType InferType(InferredType inferred, DynAssertionNumericNode expression)
         {
-            var result = this.Combine(expression.Location, InferredType.Numeric, inferred,
-                                      String.Format("Type of Expression {0}", DynNodeFormatter.ToSource(expression)));
-            return result;
+            return this.Combine(expression.Location, InferredType.Numeric, inferred,
+                                String.Format("Type of Expression {0}", DynNodeFormatter.ToSource(expression)));
         }
 
     
         private InferredType VisitString(InferredType inferred, DynAssertionStringNode expression)
         {
-            var result = this.Combine(expression.Location, InferredType.String, inferred,
-                                      String.Format("Type of Expression {0}", DynNodeFormatter.ToSource(expression)));
-            return result;
+            return this.Combine(expression.Location, InferredType.String, inferred,
+                                String.Format("Type of Expression {0}", DynNodeFormatter.ToSource(expression)));
         }
 
 

@@ -13,7 +13,6 @@ namespace Dyn.VerficationConditions
     private int depth;
     private bool tail;
     private const string DEFAULT_INDENTATION = "  ";
-    private const string indentation = "  ";
 
     public SexpsWriter(TextWriter writer)
     {
@@ -34,7 +33,7 @@ namespace Dyn.VerficationConditions
     private static TextWriter Indent(TextWriter builder, int depth)
     {
       for (var i = 0; i < depth; i++)
-        builder.Write(indentation);
+        builder.Write(DEFAULT_INDENTATION);
 
       return builder;
     }

@@ -9,8 +9,7 @@ namespace Dyn.VerficationConditions
   {
     public static DynAssertionExpressionNode Simplify(DynAssertionExpressionNode assertion)
     {
-      var transform = new SimplifierTransform();
-      return transform.Transform(assertion);
+      return new SimplifierTransform().Transform(assertion);
     }
   }
 }

@@ -421,25 +421,25 @@ namespace Dyn.VerficationConditions
 
       // Every variable that type inference finds and that is not otherwise bound gets an
       // existential quantifier with its inferred type, outside all the others.
-      foreach (var ass in DynAssertionTypeInference.Run(this.DiagnosticInfo, this.PredicateLookup, nextPostCondition, string.Empty))
+      foreach (var inferred in DynAssertionTypeInference.Run(this.DiagnosticInfo, this.PredicateLookup, nextPostCondition, string.Empty))
       {
         // variables from the contract are already quantified.
-        if (Contract.GetArgumentVariables(arity).Contains(ass.Key))
+        if (Contract.GetArgumentVariables(arity).Contains(inferred.Key))
           continue;
 
         // we do not quantify over r, either.
-        if (string.Equals(ass.Key, WeakestPreconditionCalculus._r.Name))
+        if (string.Equals(inferred.Key, WeakestPreconditionCalculus._r.Name))
           continue;
 
         // postconditions are not meant to be able to use the assertion variable.
-        if (postCondition.FreeVariables().Contains(ass.Key))
+        if (postCondition.FreeVariables().Contains(inferred.Key))
           continue;
 
         nextPostCondition = new DynAssertionQuantifierNode(
           nextPostCondition.Location,
           DynAssertionExpressionNode.NodeKind.Existential,
-          NameForAssertionVar(ass.Key),
-          DynAssertionTypeInference.ToString(ass.Value),
+          NameForAssertionVar(inferred.Key),
+          DynAssertionTypeInference.ToString(inferred.Value),
           nextPostCondition);
       }
 
@@ -518,15 +518,15 @@ namespace Dyn.VerficationConditions
           // to every method.
           var methodContract = (Contract.FromNodes(meth.Contracts).Normalize(meth.Parameters) & clsContract);
           var key = Contract.CreateKey(meth.Name, meth.Parameters.Count);
-          IDictionary<string, Contract> dup;
-          if (!this._contracts.TryGetValue(key, out dup))
+          IDictionary<string, Contract> implementations;
+          if (!this._contracts.TryGetValue(key, out implementations))
           {
-            dup = new Dictionary<string, Contract>();
-            _contracts.Add(key, dup);
+            implementations = new Dictionary<string, Contract>();
+            _contracts.Add(key, implementations);
           }
 
           // Dictionary.Add throws if a class defines two methods with the same name and arity.
-          dup.Add(cls.Name, methodContract);
+          implementations.Add(cls.Name, methodContract);
         }
       }
     }

@@ -190,24 +190,21 @@ namespace Dyn.VerficationConditions
         private DynAssertionExpressionNode WpVariable(DynProgramVariableNode expression, DynAssertionExpressionNode post)
         {
             if (expression.Kind == DynProgramStatementNode.NodeKind.Variable)
-                return post.Substitute(AstExtensions.Assertions.r, (DynAssertionExpressionNode)TransformVariable(expression));
+                return post.Substitute(AstExtensions.Assertions.r, TransformVariable(expression));
 
-            return post.Substitute(AstExtensions.Assertions.r, (DynAssertionExpressionNode)TransformInstanceVariable(expression));
+            return post.Substitute(AstExtensions.Assertions.r, TransformInstanceVariable(expression));
         }
 
         private DynAssertionExpressionNode WpAssignment(DynAssertionVariableNode variable, DynProgramExpressionNode expression, DynAssertionExpressionNode post)
         {
             // Assigned names are replaced by the result variable r, then the right-hand side's wp
             // binds r to the value it evaluates to.
-            var temp = post.Substitute(variable, (DynAssertionExpressionNode)AstExtensions.Assertions.r);
-            var ret = Wp(expression, temp);
-            return ret;
+            return Wp(expression, post.Substitute(variable, AstExtensions.Assertions.r));
         }
 
         private DynAssertionExpressionNode WpAssignment(DynAssertionInstanceVariableNode variable, DynProgramExpressionNode expression, DynAssertionExpressionNode post)
         {
-            var ret = Wp(expression, post.Substitute(variable, (DynAssertionExpressionNode)AstExtensions.Assertions.r));
-            return ret;
+            return Wp(expression, post.Substitute(variable, AstExtensions.Assertions.r));
         }
 
         /// <summary>
@@ -226,12 +223,12 @@ namespace Dyn.VerficationConditions
             var wpTrueBranch = Wp(expression.TrueBranch, post);
             var wpFalseBranch = Wp(expression.FalseBranch, post);
 
-            var broccoli = new DynAssertionQuantifierNode(conditionLoc, DynAssertionExpressionNode.NodeKind.Existential, w.Name, "bool",
+            var branches = new DynAssertionQuantifierNode(conditionLoc, DynAssertionExpressionNode.NodeKind.Existential, w.Name, "bool",
                                         new DynAssertionPredicateNode(conditionLoc, "map_B", Utilities.AsArray(new[] { r, w })).And(conditionLoc,
                                              w.And(conditionLoc, wpTrueBranch).Or(conditionLoc, w.Negate(conditionLoc).And(conditionLoc, wpFalseBranch))));
 
             // The condition's own wp binds r, which the existential above reads through map_B.
-            return Wp(expression.Condition, broccoli);
+            return Wp(expression.Condition, branches);
         }
 
         private DynAssertionExpressionNode WpMethodCall(DynProgramMethodCallNode expression, DynAssertionExpressionNode post)
@@ -240,7 +237,7 @@ namespace Dyn.VerficationConditions
             post = Simplifier.Simplify(post);
 
             // #2
-            post = post.Substitute(AstExtensions.Assertions.r, (DynAssertionExpressionNode)_r);
+            post = post.Substitute(AstExtensions.Assertions.r, _r);
 
             // #3
             post = _contractLookup.GeneratePreconditionMethodCall(expression.Name, expression.Arguments.Count, AstExtensions.IgnoreLocation.Equals(expression.Expression, AstExtensions.Programs.Global), post);
@@ -259,13 +256,13 @@ namespace Dyn.VerficationConditions
             {
                 // One fresh variable per argument keeps argument values from clashing with names
                 // already in the postcondition.
-                var spacer = GenerateUniqueVariable();
-                variables.Add(spacer);
-                post = post.Substitute(Contract.CreateArgumentVariable(i + 1), (DynAssertionExpressionNode)spacer);
+                var argumentVariable = GenerateUniqueVariable();
+                variables.Add(argumentVariable);
+                post = post.Substitute(Contract.CreateArgumentVariable(i + 1), argumentVariable);
             }
 
             // Option #3: Return variable via unique intermediate variable
-            post = post.Substitute(Contract.CreateArgumentVariable(0), (DynAssertionExpressionNode)retVariable);
+            post = post.Substitute(Contract.CreateArgumentVariable(0), retVariable);
 
             // for the right order, we go down...
             for (int i = argumentCount - 1; i >= 0; i--)
@@ -283,7 +280,7 @@ namespace Dyn.VerficationConditions
         private DynAssertionExpressionNode WpConstructorCall(DynProgramConstructorCallNode expression, DynAssertionExpressionNode post)
         {
             // #1 : = Wp_g-o(...)
-            post = post.Substitute(AstExtensions.Assertions.r, (DynAssertionExpressionNode)_r);
+            post = post.Substitute(AstExtensions.Assertions.r, _r);
 
             // #2
             post = _contractLookup.GeneratePreconditionMethodCall(AstExtensions.Programs.ConstructorMethodName, expression.Arguments.Count, false, post);
@@ -300,13 +297,13 @@ namespace Dyn.VerficationConditions
             // Option #2: Substitute forall arguments
             for (int i = 0; i < argumentCount; i++)
             {
-                var spacer = GenerateUniqueVariable();
-                variables.Add(spacer);
-                post = post.Substitute(Contract.CreateArgumentVariable(i + 1), (DynAssertionExpressionNode)spacer);
+                var argumentVariable = GenerateUniqueVariable();
+                variables.Add(argumentVariable);
+                post = post.Substitute(Contract.CreateArgumentVariable(i + 1), argumentVariable);
             }
 
             // Option #3: Return variable via unique intermediate variable
-            post = post.Substitute(Contract.CreateArgumentVariable(0), (DynAssertionExpressionNode)retVariable);
+            post = post.Substitute(Contract.CreateArgumentVariable(0), retVariable);
 
             // for the right order, we go down...
             for (int i = argumentCount - 1; i >= 0; i--)
