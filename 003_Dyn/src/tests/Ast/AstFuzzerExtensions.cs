@@ -42,7 +42,7 @@ namespace tests.Ast
             /// Resolved only when a value is generated, so the builder can be created while the
             /// fuzzer that will own it is still being set up.
             /// </summary>
-            private readonly Func<AstFuzzer> _lasyFuzzer;
+            private readonly Func<AstFuzzer> _lazyFuzzer;
 
             /// <summary>
             /// Constructs a builder by telling for which key the given
@@ -52,7 +52,7 @@ namespace tests.Ast
             public InheritanceBuilder(Func<AstFuzzer> lazyFuzzer)
             {
                 Dyn.Guard.EnsureNotNull(nameof(lazyFuzzer), lazyFuzzer);
-                _lasyFuzzer = lazyFuzzer;
+                _lazyFuzzer = lazyFuzzer;
             }
 
             /// <summary>
@@ -67,7 +67,7 @@ namespace tests.Ast
                 // Each entry defers to the fuzzer's registration for TKey, so TKey must be
                 // registered there before the returned function is first called.
                 base.Add(
-                    (r, d) => (TSuper)_lasyFuzzer().Fuzzy<TKey>(r, d),
+                    (r, d) => (TSuper)_lazyFuzzer().Fuzzy<TKey>(r, d),
                     propability);
             }
 

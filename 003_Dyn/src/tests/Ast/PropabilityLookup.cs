@@ -11,8 +11,8 @@ namespace tests.Ast {
     public abstract class PropabilityLookup<TKey> : IEnumerable<TKey> {
         private readonly Object _sync = new Object();
 
-        private readonly List<int> _first = new List<int>();
-        private readonly List<TKey> _second = new List<TKey>();
+        private readonly List<int> _starts = new List<int>();
+        private readonly List<TKey> _keys = new List<TKey>();
 
         private int _maximum = 0;
         private bool _frozen = false;
@@ -30,12 +30,12 @@ namespace tests.Ast {
             lock(_sync) {
                 EnsureNotFrozen();
 
-                // Each key stores where its range starts, so _first stays sorted ascending for
+                // Each key stores where its range starts, so _starts stays sorted ascending for
                 // BinarySearch in Get.
-                _first.Add(_maximum);
-                _second.Add(key);
+                _starts.Add(_maximum);
+                _keys.Add(key);
                 // Checked so that a total weight past Int32.MaxValue throws instead of wrapping
-                // and breaking the sorted order of _first.
+                // and breaking the sorted order of _starts.
                 _maximum = checked(_maximum + propability);
             }
         }
@@ -45,8 +45,8 @@ namespace tests.Ast {
                 if(_frozen) return;
                 // Trims spare capacity once no more entries can arrive; a second Freeze returns
                 // early.
-                _first.Capacity = _first.Count;
-                _second.Capacity = _second.Count;
+                _starts.Capacity = _starts.Count;
+                _keys.Capacity = _keys.Count;
                 _frozen = true;
             }
         }
@@ -57,10 +57,10 @@ namespace tests.Ast {
                 // with starts [0,3,3,10], the search misses and ~index is 3, so index 2 is picked;
                 // a hit may land on any entry sharing that start, so the last of them is taken, as
                 // a zero weight gives an empty range.
-                var index = _first.BinarySearch(r.Next(_maximum));
+                var index = _starts.BinarySearch(r.Next(_maximum));
                 if(index < 0) index = ~index - 1;
-                while(index + 1 < _first.Count && _first[index + 1] == _first[index]) index++;
-                return _second[index];
+                while(index + 1 < _starts.Count && _starts[index + 1] == _starts[index]) index++;
+                return _keys[index];
             }
         }
 

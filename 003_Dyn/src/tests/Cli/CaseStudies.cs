@@ -15,7 +15,7 @@ namespace tests.Cli
 
     [Theory]
     [MemberData("Files")]
-    public static void Console1(Sample file)
+    public static void CaseStudy(Sample file)
     {
       string input;
       using (var reader = file.ToReader())
@@ -24,7 +24,7 @@ namespace tests.Cli
       }
       // Passes null for both expected streams, so only a crash, an invalid argument set or a
       // failing diagnostic handler fails the case.
-      DynConsoleIntegrationTests.Console2("--CONDITIONS\n--VERIFY\n--VERIFY\n--SUMMARY\n--AST", input, null, null);
+      DynConsoleIntegrationTests.RunConsole("--CONDITIONS\n--VERIFY\n--VERIFY\n--SUMMARY\n--AST", input, null, null);
     }
   }
 }

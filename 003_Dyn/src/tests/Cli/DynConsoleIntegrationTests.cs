@@ -23,9 +23,9 @@ namespace tests.Cli
     [Theory]
     [InlineData("", "", "")]
     [InlineData("\nclass Main { }\n", "", "")]
-    public static void Console1(string program, string expectedOutput, string expectedError)
+    public static void NoOptionPrintsNothing(string program, string expectedOutput, string expectedError)
     {
-      Console2(null, program, expectedOutput, expectedError);
+      RunConsole(null, program, expectedOutput, expectedError);
     }
 
     /// <summary>
@@ -57,7 +57,7 @@ namespace tests.Cli
       "z3.out:0:0: Information: Verification condition invalid.\n:0:0: Error: precondition of method Main.init must imply weakest precondition\n")]
     [InlineData("--VERIFY\nsamples/examples/counter.dyn", null,
       "Read Predicates from lib/stdlib.theory.smt:\nRead Predicates from samples/examples/counter.theory.smt:\nSuccess: The Program satisfies its specification.\n", null)]
-    public static void Console2(string args, string program, string expectedOutput, string expectedError)
+    public static void RunConsole(string args, string program, string expectedOutput, string expectedError)
     {
       StringBuilder consoleOut = new StringBuilder();
       StringBuilder consoleError = new StringBuilder();
@@ -107,7 +107,7 @@ namespace tests.Cli
       using (StreamReader fs = input.ToReader())
       {
         // Only checks that each example runs with valid arguments; its output is not compared.
-        Console2(
+        RunConsole(
           "--CONDITIONS\n--VERIFY",
           fs.ReadToEnd(), null, null);
       }
