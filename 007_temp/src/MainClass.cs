@@ -14,7 +14,7 @@ namespace temp
 
         public static void Main(string[] args)
         {
-            RunConsole(@"--VERIFY 003_Dyn/src/tests/samples/case-studies/account.dyn" + "\n\r");
+            RunConsole(@"--VERIFY src/tests/samples/case-studies/account.dyn" + "\n\r");
         }
 
         public static void RunConsole(string args)
