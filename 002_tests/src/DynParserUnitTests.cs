@@ -77,11 +77,11 @@ namespace tests
                 // The true argument is the same one every Parse call here passes.
                 var reparsed = Magic.Parse(retokenized, true, parser);
                 string reprinted = formatter(reparsed);
-                var rertokenized = Magic.Tokenize(reprinted);
+                var reretokenized = Magic.Tokenize(reprinted);
 
                 // Comparing the two token streams shows that printing a reparsed tree is stable
                 // after one pass.
-                retokenized.TokensEqual(rertokenized);
+                retokenized.TokensEqual(reretokenized);
                 // Whitespace is normalized first, so only layout may differ between the two
                 // printed texts.
                 Assert.Equal(Magic.NormalizeWhitespace(printed), Magic.NormalizeWhitespace(reprinted));

@@ -113,8 +113,7 @@ namespace tests
         // Rotates the hash left by 5 bits before mixing in each field, so offset and count affect
         // different bits.
         int mixed = (hash << leftShift | hash >> rightShift) ^ this._offset;
-        int result = (mixed << leftShift | mixed >> rightShift) ^ this._count;
-        return result;
+        return (mixed << leftShift | mixed >> rightShift) ^ this._count;
       }
 
       public override bool Equals(object obj)

@@ -55,10 +55,10 @@ namespace tests
             {
                 return t.Name;
             }
-            var gen = t.GetGenericTypeDefinition().Name;
-            gen = gen.Substring(0, gen.IndexOf('`'));
-            var p = string.Join(",", t.GetTypeInfo().GenericTypeArguments.Select(ta => ta.ToGenericTypeString()).ToArray());
-            return gen + "<" + p + ">";
+            var genericTypeName = t.GetGenericTypeDefinition().Name;
+            genericTypeName = genericTypeName.Substring(0, genericTypeName.IndexOf('`'));
+            var genericArgs = string.Join(",", t.GetTypeInfo().GenericTypeArguments.Select(ta => ta.ToGenericTypeString()).ToArray());
+            return genericTypeName + "<" + genericArgs + ">";
         }
 
         #endregion

@@ -76,7 +76,7 @@ namespace tests.Ast
 
         public sealed class InheritanceBuilder<TSuper> : PropabilityLookup<Func<Random, int, TSuper>>
         {
-            private readonly Func<AstFuzzer> _lasyFuzzer;
+            private readonly Func<AstFuzzer> _lazyFuzzer;
 
             /// <summary>
             /// The fuzzer is taken through a delegate and resolved only when a subtype is
@@ -85,11 +85,11 @@ namespace tests.Ast
             public InheritanceBuilder(Func<AstFuzzer> lazyFuzzer)
             {
                 Dyn.Guard.EnsureNotNull("lazyFuzzer", lazyFuzzer);
-                _lasyFuzzer = lazyFuzzer;
+                _lazyFuzzer = lazyFuzzer;
             }
 
             public void Add<TKey>(TKey ignored, int propability) where TKey : TSuper =>
-                base.Add((r, d) => _lasyFuzzer().Fuzzy<TKey>(r, d), propability);
+                base.Add((r, d) => _lazyFuzzer().Fuzzy<TKey>(r, d), propability);
 
             public Func<Random, int, TSuper> ToFunc()
             {

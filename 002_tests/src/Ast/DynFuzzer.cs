@@ -102,8 +102,8 @@ namespace tests.Ast
         {
             var sb = new StringBuilder();
             // Two Next(4) draws plus 2 give a length of 2 to 8, with middle lengths most likely.
-            var s0 = r.Next(4) + 2 + r.Next(4);
-            for (int i = 0; i < s0; i++)
+            var length = r.Next(4) + 2 + r.Next(4);
+            for (int i = 0; i < length; i++)
             {
                 // Next's upper bound is exclusive, so characters run from code 35 to 125 and never
                 // include space, '!' or '"'.
@@ -122,16 +122,16 @@ namespace tests.Ast
             builder.Add<DynAssertionIfThenElseNode>((DynAssertionIfThenElseNode)_, 1);
             builder.Add<DynAssertionInstanceVariableNode>((DynAssertionInstanceVariableNode)_, 4);
             builder.Add<DynAssertionVariableNode>((DynAssertionVariableNode)_, 3);
-            var f = builder.ToFunc();
-            var ff = new AstFuzzer();
-            ff.Add<DynAssertionExpressionNode>(f);
+            var subtype = builder.ToFunc();
+            var fuzzers = new AstFuzzer();
+            fuzzers.Add<DynAssertionExpressionNode>(subtype);
             // Every nested call passes d + 1, so the depth grows by one per level of the tree.
-            ff.Add<DynAssertionIfThenElseNode>((r, d) => new DynAssertionIfThenElseNode(Span.Empty, BooleanAssertion.Fuzzy<DynAssertionExpressionNode>(r, d + 1), ObjectAssertion.Fuzzy<DynAssertionExpressionNode>(r, d + 1), ObjectAssertion.Fuzzy<DynAssertionExpressionNode>(r, d + 1)));
-            ff.Add<DynAssertionInstanceVariableNode>((r, d) => new DynAssertionInstanceVariableNode(Span.Empty, ObjectAssertion.Fuzzy<DynAssertionExpressionNode>(r, d + 1), FuzzyIdentifier(r, d)));
+            fuzzers.Add<DynAssertionIfThenElseNode>((r, d) => new DynAssertionIfThenElseNode(Span.Empty, BooleanAssertion.Fuzzy<DynAssertionExpressionNode>(r, d + 1), ObjectAssertion.Fuzzy<DynAssertionExpressionNode>(r, d + 1), ObjectAssertion.Fuzzy<DynAssertionExpressionNode>(r, d + 1)));
+            fuzzers.Add<DynAssertionInstanceVariableNode>((r, d) => new DynAssertionInstanceVariableNode(Span.Empty, ObjectAssertion.Fuzzy<DynAssertionExpressionNode>(r, d + 1), FuzzyIdentifier(r, d)));
             // Half the time one of the fixed variables null or self is used, otherwise a fresh
             // identifier.
-            ff.Add<DynAssertionVariableNode>((r, d) => r.Next(2) != 0 ? Utils.Random(defaultObjects, r) : new DynAssertionVariableNode(Span.Empty, DynAssertionExpressionNode.NodeKind.Variable, FuzzyIdentifier(r, d)));
-            return ff;
+            fuzzers.Add<DynAssertionVariableNode>((r, d) => r.Next(2) != 0 ? Utils.Random(defaultObjects, r) : new DynAssertionVariableNode(Span.Empty, DynAssertionExpressionNode.NodeKind.Variable, FuzzyIdentifier(r, d)));
+            return fuzzers;
         }
 
 

@@ -9,8 +9,8 @@ namespace tests.Ast {
     /// </summary>
     public abstract class PropabilityLookup<TKey> : IEnumerable<TKey> {
         private readonly object _sync = new object();
-        private readonly List<int> _first = new List<int>();
-        private readonly List<TKey> _second = new List<TKey>();
+        private readonly List<int> _starts = new List<int>();
+        private readonly List<TKey> _keys = new List<TKey>();
         private int _maximum = 0;
         private bool _frozen = false;
         
@@ -27,10 +27,10 @@ namespace tests.Ast {
             Dyn.Guard.EnsureNonnegative("propability", propability);
             lock (_sync) {
                 EnsureNotFrozen();
-                // Each entry records where its key's range starts, so _first stays sorted and a
+                // Each entry records where its key's range starts, so _starts stays sorted and a
                 // key with weight zero gets an empty range.
-                _first.Add(_maximum);
-                _second.Add(key);
+                _starts.Add(_maximum);
+                _keys.Add(key);
                 // Checked addition throws OverflowException once the total weight would pass
                 // int.MaxValue.
                 _maximum = checked((_maximum + propability));
@@ -44,8 +44,8 @@ namespace tests.Ast {
             lock (_sync) {
                 if (_frozen)
                     return;
-                _first.Capacity = _first.Count;
-                _second.Capacity = _second.Count;
+                _starts.Capacity = _starts.Count;
+                _keys.Capacity = _keys.Count;
                 _frozen = true;
             }
         }
@@ -55,9 +55,9 @@ namespace tests.Ast {
         /// </summary>
         protected TKey Get(Random r) {
             lock (_sync) {
-                // r.Next(_maximum) yields 0 to _maximum-1; with weights 2 and 3, _first is [0,2]
+                // r.Next(_maximum) yields 0 to _maximum-1; with weights 2 and 3, _starts is [0,2]
                 // and a draw of 3 selects the second key.
-                var index = _first.BinarySearch(r.Next(_maximum));
+                var index = _starts.BinarySearch(r.Next(_maximum));
                 if ((index < 0)) {
                     // A miss gives the complement of the next larger index, so minus one picks the
                     // range that contains the draw.
@@ -65,9 +65,9 @@ namespace tests.Ast {
                 }
                 // A draw may hit any entry sharing a start; the last of them owns the range, as a
                 // zero weight gives an empty one.
-                while (index + 1 < _first.Count && _first[index + 1] == _first[index])
+                while (index + 1 < _starts.Count && _starts[index + 1] == _starts[index])
                     index++;
-                return _second[index];
+                return _keys[index];
             }
         }
 

@@ -12,20 +12,20 @@ using Program = cyvibex.console.Program;
 namespace tests.Cli {
 	public static class DynConsoleIntegrationTests {
 		
-		#region Console1
+		#region NoOptions
 		
 		[Theory]
 		[InlineData( "", "", ":0:0: Error: No classes found.\n" )]
 		[InlineData( "\nclass Main { }\n", "", "" )]
 		
-		public static void Console1(string standardInput, string expectedOutput, string expectedError)
+		public static void NoOptions(string standardInput, string expectedOutput, string expectedError)
 		{
-			Console2(null, standardInput, expectedOutput, expectedError);
+			RunConsole(null, standardInput, expectedOutput, expectedError);
 		}
 		
 		#endregion
 		
-		#region Console2
+		#region RunConsole
 
 		/// <summary>
 		/// Each case gives arguments, the program on stdin, then the expected stdout and the
@@ -89,7 +89,7 @@ namespace tests.Cli {
 			"z3.out:0:0: Information: Verification condition unsatisfiable.\n" +
 			"z3.out:0:0: Information: Verification condition unsatisfiable.\n")]
 		
-		public static void Console2(string args, string standardInput, string expectedOutput, string expectedError)
+		public static void RunConsole(string args, string standardInput, string expectedOutput, string expectedError)
 		{
 			var output = new StringBuilder();
 			var error = new StringBuilder();
@@ -131,7 +131,7 @@ namespace tests.Cli {
 		public static void Examples(Sample input)
 		{
 			using (var reader = input.ToReader()) {
-				Console2( "--CONDITIONS\n--VERIFY", reader.ReadToEnd(), null, null );
+				RunConsole( "--CONDITIONS\n--VERIFY", reader.ReadToEnd(), null, null );
 			}
 		}
 		#endregion

@@ -15,12 +15,12 @@ namespace tests.Cli {
 		
 		[Theory]
 		[MemberData("Files")]
-		public static void Console1(Sample file)
+		public static void CaseStudy(Sample file)
 		{
 			using (var reader = file.ToReader()) {
-				// Null expectations make Console2 only log the output, so these cases fail only on
+				// Null expectations make RunConsole only log the output, so these cases fail only on
 				// exceptions or invalid arguments.
-				DynConsoleIntegrationTests.Console2( 
+				DynConsoleIntegrationTests.RunConsole( 
 					"--CONDITIONS\n--VERIFY\n--VERIFY\n--SUMMARY\n--AST",
 					reader.ReadToEnd(),
 					null,
