@@ -23,7 +23,7 @@ namespace tests.Cli
     [Theory]
     [InlineData("", "", "")]
     [InlineData("\nclass Main { }\n", "", "")]
-    public static void NoOptionPrintsNothing(string program, string expectedOutput, string expectedError)
+    public static void NoOptions(string program, string expectedOutput, string expectedError)
     {
       RunConsole(null, program, expectedOutput, expectedError);
     }
