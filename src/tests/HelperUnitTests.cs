@@ -4,8 +4,6 @@ using System.Linq;
 using Xunit;
 
 namespace tests {
-    // Sample lookups write to the console, so these run apart from the console tests.
-    [Collection("z3")]
     public static class HelperUnitTests {
         [Fact]
         public static void ZeroWeightIsNeverDrawn() {

@@ -25,10 +25,9 @@ namespace tests
         {
             Assert.NotNull(prefix);
 
-            System.Console.WriteLine("DEBUG: prefix={0}", prefix);
-            System.Console.WriteLine("DEBUG: pwd={0}", Directory.GetCurrentDirectory());
             // The prefix is a search pattern relative to the current directory, so results depend
-            // on the working directory, which is logged above.
+            // on the working directory. Nothing is written to the console: a console test running
+            // beside this lookup captures the console's output.
             var files = Directory.GetFiles(".", prefix);
             for (int i = 0; i < files.Length; i++)
             {

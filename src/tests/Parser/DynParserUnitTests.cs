@@ -10,8 +10,6 @@ using tests.Ast;
 
 namespace tests.Parser
 {
-    // Sample lookups write to the console, so these run apart from the console tests.
-    [Collection("z3")]
     public static class DynParserUnitTests
     {
         [Theory,

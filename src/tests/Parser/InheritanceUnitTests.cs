@@ -12,8 +12,6 @@ using Dyn.Parser;
 
 namespace tests.Parser
 {
-    // Sample lookups write to the console, so these run apart from the console tests.
-    [Collection("z3")]
     public static class InheritanceUnitTests
     {
         private const String STD_LIB = "samples/valid/stdlib.dyn";
